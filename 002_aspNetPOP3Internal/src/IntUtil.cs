@@ -1,5 +1,6 @@
 using System;
 using System.Security.Cryptography;
+using aspNetMimeInternal;
 
 namespace aspNetPOP3Internal
 {

@@ -122,7 +122,7 @@ namespace aspNetMime
 		public Address()
 		{
 			// initialize check
-			aspNetMimeInternal.LicenseValidator.EnsureLicense(ref MimeMessage.re);
+			aspNetMimeInternal.LicenseValidator.EnsureLicense(ref MimeMessage.LicenseCode);
 			// Each instance copies the static default at construction, so later changes to
 			// DefaultValidationPattern do not affect existing addresses.
 			this.m_pattern = Address.DefaultValidationPattern;

@@ -28,7 +28,7 @@ namespace aspNetMime
 		{
 			// The license check runs before the list is created, so every constructor, including
 			// the string and parameterless ones, goes through it.
-			aspNetMimeInternal.LicenseValidator.EnsureLicense(ref MimeMessage.re);
+			aspNetMimeInternal.LicenseValidator.EnsureLicense(ref MimeMessage.LicenseCode);
 			m_cCollection = new ArrayList(initialCount);
 		}
 
@@ -43,7 +43,7 @@ namespace aspNetMime
 			{
 				// Splitting is left to the splitter; each piece is then parsed on its own so one
 				// bad entry does not stop the rest.
-				string[] addresses = aspNetMimeInternal.AddressSplitter.uf(addressList);
+				string[] addresses = aspNetMimeInternal.AddressSplitter.SplitAddresses(addressList);
 
 				foreach (string emailStr in addresses)
 				{
@@ -577,7 +577,7 @@ namespace aspNetMime
 
 			// Uses the same splitter as the string constructor, and entries that fail to parse are
 			// dropped in the same way.
-			string[] splitAddress = aspNetMimeInternal.AddressSplitter.uf(emailAddresses);
+			string[] splitAddress = aspNetMimeInternal.AddressSplitter.SplitAddresses(emailAddresses);
 
 			foreach (string address in splitAddress)
 			{

@@ -9,14 +9,6 @@ using System.ComponentModel; // ISynchronizeInvoke
 using aspNetMimeInternal;
 
 namespace aspNetMime {
-	#region ParseMessageCallback
-
-	/// <summary>
-	/// Represents the method that will handle the ParseMessage event of a MessageProcessor object.
-	/// </summary>
-	[Serializable]
-	public delegate void ParseMessageEventHandler(object sender, ParseMessageEventArgs e);
-	#endregion
 	#region MessageProcessor
 
 	/// <summary>
@@ -207,9 +199,9 @@ namespace aspNetMime {
 				byte[] data = null;
 				var message = new MimeMessage();
 				try {
-					data = AddressSplitter.uc(filename);
+					data = AddressSplitter.DataFromFile(filename);
 					message.Filename = filename;
-					message.LoadFromStream(new MemoryStream(data));
+					message.Parse(new MemoryStream(data));
 					AddToReport(message);
 				}
 				catch (Exception exc) {
@@ -293,7 +285,7 @@ namespace aspNetMime {
 								// the same name, the mailbox name with ".eml"; for "inbox.mbx"
 								// that is "inbox.eml".
 								filename = string.Format(filenameFormat, messageNumber);
-								msg.LoadFromText(delimbreak, encoding);
+								msg.Parse(delimbreak, encoding);
 								AddToReport(msg);
 								// Data is set only after a successful load and report add, so it
 								// is null for a message that failed.
@@ -332,7 +324,7 @@ namespace aspNetMime {
 					byte[] data = null;
 					try {
 						filename = string.Format(filenameFormat, messageNumber);
-						msg.LoadFromText(delimbreak, encoding);
+						msg.Parse(delimbreak, encoding);
 						AddToReport(msg);
 						data = encoding.GetBytes(delimbreak);
 					}
@@ -407,7 +399,7 @@ namespace aspNetMime {
 							try {
 								filename = string.Format(filenameFormat, messageNumber);
 								msg.Filename = filename;
-								msg.LoadFromText(delimbreak, encoding);
+								msg.Parse(delimbreak, encoding);
 								// A later message with the same computed filename overwrites the
 								// earlier file, because append is false.
 								writer = new StreamWriter(Path.Combine(outputDirectory, filename), false, encoding);
@@ -447,7 +439,7 @@ namespace aspNetMime {
 						try {
 							filename = string.Format(filenameFormat, messageNumber);
 							msg.Filename = filename;
-							msg.LoadFromText(delimbreak, encoding);
+							msg.Parse(delimbreak, encoding);
 							writer = new StreamWriter(Path.Combine(outputDirectory, filename), false, encoding);
 							writer.Write(delimbreak);
 							writer.Flush();

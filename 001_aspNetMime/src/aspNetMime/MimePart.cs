@@ -1145,7 +1145,7 @@ namespace aspNetMime{
 		/// The Text parameter is the mime part including headers.
 		/// </summary>
         public void Parse(String text, Encoding encoding) {
-            MimeReader rdr = new MimeReader(text, encoding);
+            aspNetMimeInternal.MimeReader rdr = new aspNetMimeInternal.MimeReader(text, encoding);
             this.parse(rdr);
         }
 
@@ -1160,7 +1160,7 @@ namespace aspNetMime{
 		/// Parse a MimePart from a Stream object using the specified encoding
 		/// </summary>
         public void Parse(Stream stream, Encoding encoding) {
-            MimeReader rdr = new MimeReader(stream, encoding);
+            aspNetMimeInternal.MimeReader rdr = new aspNetMimeInternal.MimeReader(stream, encoding);
             this.parse(rdr);
         }
 
@@ -1186,7 +1186,7 @@ namespace aspNetMime{
 		/// </summary>
 		internal void ParseBytes(byte[] data, int start, int length, Encoding encoding) {
 			MemoryStream ms = new MemoryStream(data, start, length, false);
-			MimeReader rdr = new MimeReader(ms, encoding);
+			aspNetMimeInternal.MimeReader rdr = new aspNetMimeInternal.MimeReader(ms, encoding);
 
             parse(rdr);
 			ms.Close();
@@ -1197,8 +1197,8 @@ namespace aspNetMime{
 		/// Headers must be parsed first. Decoding the body depends on the charset and transfer
 		/// encoding found there.
 		/// </summary>
-		private void parse(MimeReader rdr) {
-			MimeReader.ParseHeaders(rdr, headerCol);
+		private void parse(aspNetMimeInternal.MimeReader rdr) {
+			aspNetMimeInternal.MimeReader.ParseHeaders(rdr, headerCol);
 			parseBody(rdr);
 		}
 
@@ -1364,17 +1364,17 @@ namespace aspNetMime{
             return String.Empty;
         }
 
-        private TransferEncodingKind GetEncoding() {
-            TransferEncodingKind enc = TransferEncodingKind.Bit7;
+        private MimeEncoding GetEncoding() {
+            MimeEncoding enc = MimeEncoding.Bit7;
             // Uses ValueComplete, and a substring test rather than an exact match. Any value
             // containing "quoted-printable" or "base64" counts, and anything else is treated as
             // 7bit.
             if (this.ContentTransferEncoding != null && this.ContentTransferEncoding.Value.Length > 0) {
                 string temp = ContentTransferEncoding.ValueComplete.ToLower();
                 if (temp.IndexOf("quoted-printable") > -1) {
-                    enc = TransferEncodingKind.QuotedPrintable;
+                    enc = MimeEncoding.QuotedPrintable;
                 } else if (temp.IndexOf("base64") > -1) {
-                    enc = TransferEncodingKind.Base64;
+                    enc = MimeEncoding.Base64;
                 }
             }
             return enc;
@@ -1437,7 +1437,7 @@ namespace aspNetMime{
             }
         }
 
-        private String StripHTMLTags(String text) {
+        internal static String StripHTMLTags(String text) {
             if (text == null || text.Trim().Length == 0) {
                 return String.Empty;
             }

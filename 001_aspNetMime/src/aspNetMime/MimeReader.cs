@@ -70,7 +70,7 @@ namespace aspNetMime
 				// a smaller value was set.
 				if(_reader != null)
 				{
-					return _reader.BufferSize();
+					return _reader.MaxBufferSize;
 				}
 				return int.MaxValue;
 			}
@@ -283,13 +283,13 @@ namespace aspNetMime
 					}
 					else
 					{
-						encoding = _reader.Encoding();
+						encoding = _reader.Encoding;
 					}
 				}catch
 				{
 					try
 					{
-						encoding = _reader.Encoding();
+						encoding = _reader.Encoding;
 					}catch
 					{
 						encoding = System.Text.Encoding.Default;

@@ -6,7 +6,6 @@ using System.IO;
 using System.ComponentModel;
 using aspNetMimeInternal;
 
-using aspNetMime.Encodings;
 
 namespace aspNetMime {
 

@@ -139,7 +139,7 @@ namespace aspNetMime
 			Encoding encoding, 
 			bool ignoreCase ) 
 		{
-			LicenseValidator.EnsureLicense( ref MimeMessage.re );
+			LicenseValidator.EnsureLicense( ref MimeMessage.LicenseCode );
 
 			Byte[] tmpByteAry = new byte[1];
 
@@ -422,7 +422,7 @@ namespace aspNetMime
 		{
 			DateTime dt;
 			
-			LicenseValidator.EnsureLicense( ref MimeMessage.re );
+			LicenseValidator.EnsureLicense( ref MimeMessage.LicenseCode );
 
 			// Example: Mon, 15 May 2006 06:07:12 +1200 (NZST)  
 			//  => Mon, 15 May 2006 06:07:12 +1200
@@ -437,7 +437,7 @@ namespace aspNetMime
 			if ( i > 0 ) 
 			{
 				//   +1200
-				string offsetValue = AddressSplitter.ᐁ( emailDate.Substring( i ) );
+				string offsetValue = AddressSplitter.DateOffsetToken( emailDate.Substring( i ) );
 				string theDate = emailDate.Substring( 0, i );  
 
 				try 
@@ -512,7 +512,7 @@ namespace aspNetMime
 			if ( i > 0 ) 
 			{
 				//   +1200
-				string offsetValue = AddressSplitter.ᐁ( rfcDateString.Substring( i ) );
+				string offsetValue = AddressSplitter.DateOffsetToken( rfcDateString.Substring( i ) );
 
 				// make sure we have an offset
 				if ( offsetValue.Length == 5 )
@@ -595,7 +595,7 @@ namespace aspNetMime
 		/// <returns>A readable text form</returns>
 		public static string ConvertHtmlToText( string htmlContent ) 
 		{
-			return HtmlConverter.ad( htmlContent );
+			return MimePart.StripHTMLTags( htmlContent );
 		}
         
 		/// <summary>
@@ -605,7 +605,7 @@ namespace aspNetMime
 		/// <returns>A base64 encoded string</returns>
 		public static string EncodeBase64(byte[] data) 
 		{
-			return AddressSplitter.ᐁ( data );
+			return AddressSplitter.ToBase64Lines( data );
 		}
 
 		/// <summary>
@@ -634,7 +634,7 @@ namespace aspNetMime
 
 			byte[] tmpByte = encoding.GetBytes( text );
 			
-			return AddressSplitter.ᐁ( tmpByte );
+			return AddressSplitter.ToBase64Lines( tmpByte );
 		}
 
 
@@ -648,7 +648,7 @@ namespace aspNetMime
 		{
 			Encoding e = GetEncoding( charSet );
 			// This overload wraps at 76, while the Encoding overload below wraps at 72.
-			return AddressSplitter.ᐁ( text, e, 76 );
+			return AddressSplitter.ToQuotedPrintable( text, e, 76 );
 		}
 
 		/// <summary>
@@ -660,7 +660,7 @@ namespace aspNetMime
 		public static string EncodeQP( string text, Encoding encoding )
 		{
 			int maxLineLength = 72;
-			return AddressSplitter.ᐁ( text, encoding, maxLineLength );
+			return AddressSplitter.ToQuotedPrintable( text, encoding, maxLineLength );
 		}
         
 		/// <summary>
@@ -688,10 +688,11 @@ namespace aspNetMime
 			ZipArchiveReader zin = new ZipArchiveReader( zipStream );
 
 			ZipEntry entry;
-			while ( (entry = zin.ᐃ() ) != null ) 
+			while ( (entry = zin.GetNextEntry() ) != null ) 
 			{
                 
-				string fileName = System.IO.Path.GetFileName( entry.ᐁ() );
+				entry.UpdateFileInfo();
+				string fileName = System.IO.Path.GetFileName( entry.FileInformation.FullName );
 
 				// Entries whose path has no file-name part, such as directory entries, are
 				// skipped.
@@ -720,7 +721,7 @@ namespace aspNetMime
 						MimePart mp = MimePart.CreateFromStream(ms, MimeEncoding.Base64);
 						mp.Filename = fileName;
 						mp.Name = fileName;
-						mp.ContentTypeString = AddressSplitter.ᐂ( fileName );
+						mp.ContentTypeString = AddressSplitter.ContentType( fileName );
 
 						retVal.Add( mp );
 					}

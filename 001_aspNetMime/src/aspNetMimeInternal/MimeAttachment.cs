@@ -1,6 +1,5 @@
 using System.IO;
 
-using aspNetMime.Encodings;
 
 namespace aspNetMimeInternal
 {

@@ -19,6 +19,8 @@ namespace aspNetMimeInternal
 		/// </summary>
 		private System.Text.Encoding encoding;
 
+		private ParseOptions parseOptions;
+
 		public ParseOptions Options
 		{
 			get

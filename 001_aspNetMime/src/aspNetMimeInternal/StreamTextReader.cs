@@ -451,7 +451,7 @@ namespace aspNetMimeInternal
 
 		public string ToBoundary(string boundary)
 		{
-			throw new NotImplementedException(StringDecoder.Decode("ᒽᓘᒫᓘᓞᓗᓍᓊᓛᓢᒑᒉᓜᓝᓛᓒᓗᓐᒉᒒᒉᓌᓊᓗᓗᓘᓝᒉᓋᓎᒉᓌᓊᓕᓕᓎᓍᒉᓘᓗᒉ") + Type());
+			throw new NotImplementedException(StringDecoder.Decode("ᒽᓘᒫᓘᓞᓗᓍᓊᓛᓢᒑᒉᓜᓝᓛᓒᓗᓐᒉᒒᒉᓌᓊᓗᓗᓘᓝᒉᓋᓎᒉᓌᓊᓕᓕᓎᓍᒉᓘᓗᒉ") + GetType().Name);
 		}
 
 		/// <summary>
