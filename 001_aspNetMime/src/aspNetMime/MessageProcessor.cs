@@ -48,8 +48,8 @@ namespace aspNetMime {
 		//Specifies that line begins with "From " End of "From " may be new line or pattern defined by MBXRegexDelimiter
 		private Regex _mBXRegexDelimiter_MailServer = new Regex(@"^(?!mime\-version|\t|\s)(((from (mailer\-daemon|postmaster)|" +
 				@"from (""|.*<|)[a-z0-9_\-\.]+(@|%40)((\[(\d{1,3}\.){3}\d{1,3}])|([a-z0-9_\-]+)(\.[a-z]{2,4})*)(>|''|"")?(\s.+|)))" +
-				@"|(^from (\d+\-)+(\d+\@[a-z0-9_\-]+)+(\.[a-z]{2,4})+.*)$",
-				RegexOptions.Multiline | RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace | RegexOptions.Compiled);
+				@"|(^from (\d+\-)+(\d+\@[a-z0-9_\-]+)+(\.[a-z]{2,4})+.*))$",
+				RegexOptions.Multiline | RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
 		/// <summary>
 		/// Gets or sets the object used to marshal the event handler calls thrown by the 
@@ -246,7 +246,7 @@ namespace aspNetMime {
 			var reader = new StreamReader(mailboxPath, encoding);
 			int messageNumber = 0;
 			string filenameFormat = Path.GetFileNameWithoutExtension(mailboxPath);
-			filenameFormat += ".eml";
+			filenameFormat += "_{0}.eml";
 			string delimbreak = null;
 			var sb = new StringBuilder();
 			bool isAbort = false;
@@ -281,9 +281,8 @@ namespace aspNetMime {
 							string filename = null;
 							byte[] data = null;
 							try {
-								// The format string holds no placeholder, so every message gets
-								// the same name, the mailbox name with ".eml"; for "inbox.mbx"
-								// that is "inbox.eml".
+								// Each message is named after the mailbox and its number; for
+								// "inbox.mbx" the first is "inbox_0.eml".
 								filename = string.Format(filenameFormat, messageNumber);
 								msg.Parse(delimbreak, encoding);
 								AddToReport(msg);
@@ -368,7 +367,7 @@ namespace aspNetMime {
 			var reader = new StreamReader(mailboxPath, encoding);
 			int messageNumber = 0;
 			string filenameFormat = Path.GetFileNameWithoutExtension(mailboxPath);
-			filenameFormat += ".eml";
+			filenameFormat += "_{0}.eml";
 			string delimbreak;
 			var sb = new StringBuilder();
 			bool isAbort = false;
@@ -400,8 +399,6 @@ namespace aspNetMime {
 								filename = string.Format(filenameFormat, messageNumber);
 								msg.Filename = filename;
 								msg.Parse(delimbreak, encoding);
-								// A later message with the same computed filename overwrites the
-								// earlier file, because append is false.
 								writer = new StreamWriter(Path.Combine(outputDirectory, filename), false, encoding);
 								writer.Write(delimbreak);
 								writer.Flush();
@@ -483,13 +480,12 @@ namespace aspNetMime {
 			Regex mbxDelimiter = MBXRegexDelimiter;
 			// An existing regex that already matches the first line is kept unchanged.
 			if (mbxDelimiter == null || !mbxDelimiter.IsMatch(xline)) {
-				// The line is lowered and not regex-escaped, so these literals with a backslash
-				// before the hyphen are compared as plain text.
-				if (xline.StartsWith("mailer\\-daemon")) {
+				// The line is lowered, so these literals are compared in lower case.
+				if (xline.StartsWith("mailer-daemon")) {
 					_mBXDelimiter = "From ";
 					_mBXRegexDelimiter = null;
 				}
-				else if (xline.StartsWith("from mailer\\-daemon")) {
+				else if (xline.StartsWith("from mailer-daemon")) {
 					_mBXDelimiter = "From MAILER-DAEMON";
 					_mBXRegexDelimiter = null;
 				}

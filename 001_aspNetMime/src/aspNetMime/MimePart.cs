@@ -477,7 +477,7 @@ namespace aspNetMime{
 				if (msg.Subject != null && msg.Subject.Value != null && msg.Subject.Value.Trim().Length > 0) { 
 					result = msg.Subject.Value;
 					if (result.IndexOfAny(AddressSplitter.INVALID_CHARS) > -1) {
-						for (int i=0; i < AddressSplitter.INVALID_CHARS.Length -1; i++) {
+						for (int i=0; i < AddressSplitter.INVALID_CHARS.Length; i++) {
 							result = result.Replace(AddressSplitter.INVALID_CHARS[i], '_');
 						}
 
