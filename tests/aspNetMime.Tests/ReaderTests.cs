@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using Xunit;
+
+namespace aspNetMime.Tests
+{
+	public class ReaderTests : Licensed
+	{
+		[Fact]
+		public void WalksAMultipartMessagePartByPart()
+		{
+			MimeReader reader = new MimeReader(Encoding.ASCII.GetBytes(Samples.Multipart()));
+			reader.MaxBufferSize = 100000;
+			reader.ForceGarbageCollection = true;
+			List<MimePart> parts = new List<MimePart>();
+			MimePart part;
+			while ((part = reader.ReadPart()) != null)
+			{
+				parts.Add(part);
+			}
+			Assert.Equal(6, parts.Count);
+			Assert.Equal("Grüße from the lab", parts[0].Headers["subject"].Value);
+			Assert.Equal("This is a multi-part message.\r\n", parts[0].Preamble);
+			Assert.True(parts[1].IsMultiPart());
+			Assert.Equal("Grüße, this line is soft broken.\r\n", parts[2].DecodedText());
+			Assert.Equal("<html><body><p>Café <b>au lait</b></p></body></html>", parts[3].DecodedText().Trim());
+			Assert.Equal(100000, reader.MaxBufferSize);
+		}
+
+		[Fact]
+		public void ReadsHeadersThenTheBody()
+		{
+			MimeReader reader = new MimeReader(new MemoryStream(Encoding.ASCII.GetBytes("Subject: one\r\nX-A: b\r\n\r\nthe body")));
+			HeaderCollection headers = reader.ReadHeaders();
+			Assert.Equal("one", headers["subject"].Value);
+			MimePart part = reader.ReadPart(false);
+			Assert.Equal("b", part.Headers["x-a"].Value);
+			Assert.Equal("the body", Encoding.ASCII.GetString(part.Data()));
+			Assert.Null(reader.ReadPart());
+		}
+
+		[Fact]
+		public void SavesEachPartDecoded()
+		{
+			string folder = Samples.Folder();
+			string path = Path.Combine(folder, "sample.eml");
+			File.WriteAllText(path, Samples.Multipart(), Encoding.ASCII);
+			MimeReader reader = new MimeReader(path);
+			List<string> files = new List<string>();
+			string file;
+			while ((file = reader.SavePart(folder)) != null)
+			{
+				files.Add(file);
+			}
+			Assert.Equal(6, files.Count);
+			Assert.Equal("This is a multi-part message.\n", File.ReadAllText(files[0]).Replace("\r\n", "\n"));
+			Assert.Equal("Grüße, this line is soft broken.\r\n", File.ReadAllText(files[2], Encoding.UTF8));
+			Assert.Equal("<html><body><p>Café <b>au lait</b></p></body></html>", File.ReadAllText(files[3], Encoding.GetEncoding("iso-8859-1")).Trim());
+			Assert.Equal(Path.Combine(folder, "data.bin"), files[5]);
+			Assert.Equal(Samples.Binary, File.ReadAllBytes(files[5]));
+		}
+	}
+}
