@@ -165,9 +165,9 @@ namespace aspNetMimeInternal
 
             if (this.contentId != null)
             {
-                // Adds the content id under a decoded header name; the value is passed through
+                // Adds the content id as the Content-ID header; the value is passed through
                 // unchanged.
-                returnPart.Headers.Add(StringDecoder.Decode("ᒼᓞᓋᓓᓎᓌᓝ"), this.contentId);
+                returnPart.Headers.Add(HeaderKeys.Key5, this.contentId);
             }
 
             return returnPart;

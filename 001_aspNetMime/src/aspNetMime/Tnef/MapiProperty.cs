@@ -258,7 +258,7 @@ namespace aspNetMime.Tnef
 		{
 			MapiProperty mapiProperty = new MapiProperty();
 			// An empty or null reader yields an unset property rather than an exception.
-			if(reader == null || reader.PeekChar() == -1)
+			if(reader == null || RemainingBytes(reader) == 0)
 				return mapiProperty;
 
 			uint id = reader.ReadUInt32();
@@ -342,7 +342,7 @@ namespace aspNetMime.Tnef
 			ArrayList properties = new ArrayList();
 
 			// If there is no file binary data, we're done
-			if(reader == null || reader.PeekChar() == -1)
+			if(reader == null || RemainingBytes(reader) == 0)
 				return properties;
 
 			// Read property count

@@ -59,6 +59,7 @@ namespace aspNetMime.Tnef
 			public TnefMessage(byte[] data) : this(new System.IO.MemoryStream(data, false))
 			{
 				if (data != null) mDataLength = data.Length;
+				ReadToEnd();
 			}
 
 			/// <summary>
@@ -264,7 +265,7 @@ namespace aspNetMime.Tnef
 				foreach (aspNetMimeInternal.MimeAttachment tnfAttach in arAttach)
 				{
 					mpTemp = tnfAttach.ToMimePart();
-					mpTemp.ContentDisposition = new Header(aspNetMimeInternal.StringDecoder.Decode("ᒬᓘᓗᓝᓎᓗᓝᒖᒭᓒᓜᓙᓘᓜᓒᓝᓒᓘᓗ"), aspNetMimeInternal.StringDecoder.Decode("ᓊᓝᓝᓊᓌᓑᓖᓎᓗᓝ"));
+					mpTemp.MarkAsAttachment();
 					mpcReturn.Add(mpTemp);
 				}
 				return mpcReturn;
@@ -302,7 +303,7 @@ namespace aspNetMime.Tnef
 			public TnefPart ReadPart()
 			{
 				if (mBinaryReader == null) return null; // disposed
-				if (mBinaryReader.PeekChar() == -1) return null; // end
+				if (mBinaryReader.BaseStream.Position >= mBinaryReader.BaseStream.Length) return null; // end
 				if (!mbHasParsedSignature)
 				{
 					this.ReadSignature();
@@ -521,7 +522,9 @@ namespace aspNetMime.Tnef
 
 					if (MAGIC_UNCOMPRESSED == nCompressionMagic)
 					{
-						resultrtf = compRtf;
+						// the raw RTF follows the 16-byte header.
+						resultrtf = new byte[Math.Min((long)nRawLength, compRtf.Length - bytesConsumed)];
+						System.Buffer.BlockCopy(compRtf, bytesConsumed, resultrtf, 0, resultrtf.Length);
 					}
 					else if (MAGIC_COMPRESSED == nCompressionMagic)
 					{

@@ -45,13 +45,13 @@ namespace aspNetMime.Tnef {
 			// throwing.
 			if(data.Length < 14)
 				return;
-			// Layout is byte 0 type, bytes 1 to 8 position, 9 to 10 width, 11 to 12 height and
-			// byte 13 flags, read in machine byte order.
+			// Layout is WORD type, DWORD position, WORD width, WORD height and DWORD flags, of
+			// which the low byte is kept, read in machine byte order.
 			this._type = (TnefRendDataType)data[0];
-			this._position = BitConverter.ToInt64(data, 1);
-			this._width = BitConverter.ToInt16(data, 9);
-			this._height = BitConverter.ToInt16(data, 11);
-			this._flags = data[13];
+			this._position = BitConverter.ToInt32(data, 2);
+			this._width = BitConverter.ToInt16(data, 6);
+			this._height = BitConverter.ToInt16(data, 8);
+			this._flags = data[10];
 		}
 
 		public override string ToString() {
