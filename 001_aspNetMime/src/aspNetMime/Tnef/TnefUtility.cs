@@ -231,27 +231,19 @@ namespace aspNetMime.Tnef
 
 			internal static void GetTnefParts(TnefMessage message, TnefAttribute attribute, ArrayList result, bool recurse)
 			{
-				foreach (TnefPart part in PartsOf(message))
-				{
-					if (part.Attribute == attribute)
-					{
-						result.Add(part);
-					}
-					if (recurse)
-					{
-						foreach (TnefMessage child in part.RetrieveTnefMessages())
-						{
-							GetTnefParts(child, attribute, result, true);
-						}
-					}
-				}
+				GetTnefParts(message, delegate(TnefPart part) { return part.Attribute == attribute; }, result, recurse);
 			}
 
 			internal static void GetTnefParts(TnefMessage message, TnefType type, ArrayList result, bool recurse)
 			{
+				GetTnefParts(message, delegate(TnefPart part) { return part.Type == type; }, result, recurse);
+			}
+
+			private static void GetTnefParts(TnefMessage message, Predicate<TnefPart> match, ArrayList result, bool recurse)
+			{
 				foreach (TnefPart part in PartsOf(message))
 				{
-					if (part.Type == type)
+					if (match(part))
 					{
 						result.Add(part);
 					}
@@ -259,7 +251,7 @@ namespace aspNetMime.Tnef
 					{
 						foreach (TnefMessage child in part.RetrieveTnefMessages())
 						{
-							GetTnefParts(child, type, result, true);
+							GetTnefParts(child, match, result, true);
 						}
 					}
 				}
