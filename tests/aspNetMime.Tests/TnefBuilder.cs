@@ -11,6 +11,7 @@ namespace aspNetMime.Tests
 	internal class TnefBuilder
 	{
 		internal const byte Message = 1, Attachment = 2;
+		internal const uint AttSubject = 0x00018004, AttDateSent = 0x00038005;
 		private readonly MemoryStream stream = new MemoryStream();
 		private readonly BinaryWriter writer;
 

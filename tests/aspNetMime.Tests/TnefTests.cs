@@ -24,8 +24,8 @@ namespace aspNetMime.Tests
 		{
 			return new TnefBuilder()
 				.Attribute(Message, 0x00089006, BitConverter.GetBytes(0x00010000))
-				.Attribute(Message, (uint)TnefAttribute.attSubject, Encoding.ASCII.GetBytes("Hello\0"))
-				.Attribute(Message, (uint)TnefAttribute.attDateSent, Words(2006, 5, 15, 6, 7, 12, 1))
+				.Attribute(Message, AttSubject, Encoding.ASCII.GetBytes("Hello\0"))
+				.Attribute(Message, AttDateSent, Words(2006, 5, 15, 6, 7, 12, 1))
 				.ToArray();
 		}
 
@@ -46,7 +46,7 @@ namespace aspNetMime.Tests
 				Assert.Equal(TnefType.atpDword, version.Type);
 				Assert.Equal(0x00010000u, version.Value);
 				TnefPart subject = (TnefPart)message.Parts[1];
-				Assert.Equal(TnefAttribute.attSubject, subject.Attribute);
+				Assert.Equal(AttSubject, (uint)subject.Attribute);
 				Assert.Equal(TnefType.atpString, subject.Type);
 				Assert.Equal("Hello", subject.Value);
 				Assert.Equal(subject.ExpectedChecksum, subject.Checksum());
@@ -154,7 +154,7 @@ namespace aspNetMime.Tests
 		public void FindsPropertiesAndPartsInEmbeddedMessages()
 		{
 			byte[] inner = new TnefBuilder()
-				.Attribute(Message, (uint)TnefAttribute.attSubject, Encoding.ASCII.GetBytes("inner\0"))
+				.Attribute(Message, AttSubject, Encoding.ASCII.GetBytes("inner\0"))
 				.Attribute(Message, (uint)TnefAttribute.attMapiProperties, Properties(String8((uint)MapiAttribute.PR_BODY, "inner body")))
 				.ToArray();
 			byte[] embedded = TnefBuilder.Join(new byte[16], inner);

@@ -13,7 +13,7 @@ namespace aspNetMime{
 		/// they are.
 		/// </summary>
 		/// <param name="data">The decoded data.</param>
-		public void LoadData(byte[] data) {
+		internal void LoadData(byte[] data) {
 			MimeEncoding enc = this.MimeEncoding;
 			if (enc == MimeEncoding.Base64 || enc == MimeEncoding.QuotedPrintable) {
 				this.RawData = null;

@@ -26,10 +26,6 @@ namespace aspNetMime
 			{
 				return this.m_filename;
 			}
-			set
-			{
-				this.m_filename = value;
-			}
 		}
 
 		/// <summary>
@@ -40,10 +36,6 @@ namespace aspNetMime
 			get
 			{
 				return this.m_mimeMessage;
-			}
-			set
-			{
-				this.m_mimeMessage = value;
 			}
 		}
 

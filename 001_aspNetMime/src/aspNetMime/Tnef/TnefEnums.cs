@@ -8,8 +8,6 @@ namespace aspNetMime.Tnef
 	/// </summary>
 	public enum MapiType : uint
 	{
-		PT_UNSPECIFIED = 0x0000,
-		PT_NULL = 0x0001,
 		PT_I2 = 0x0002,
 		PT_LONG = 0x0003,
 		PT_R4 = 0x0004,
@@ -24,13 +22,7 @@ namespace aspNetMime.Tnef
 		PT_UNICODE = 0x001F,
 		PT_SYSTIME = 0x0040,
 		PT_CLSID = 0x0048,
-		PT_BINARY = 0x0102,
-		PT_MV_I2 = 0x1002,
-		PT_MV_LONG = 0x1003,
-		PT_MV_STRING8 = 0x101E,
-		PT_MV_UNICODE = 0x101F,
-		PT_MV_SYSTIME = 0x1040,
-		PT_MV_BINARY = 0x1102
+		PT_BINARY = 0x0102
 	}
 
 	/// <summary>
@@ -58,8 +50,6 @@ namespace aspNetMime.Tnef
 	{
 		attOwner = 0x00060000,
 		attSentFor = 0x00060001,
-		attSubject = 0x00018004,
-		attDateSent = 0x00038005,
 		attAttachData = 0x0006800F,
 		attAttachTitle = 0x00018010,
 		attAttachTransportFilename = 0x00069001,
@@ -77,7 +67,6 @@ namespace aspNetMime.Tnef
 	/// </summary>
 	public enum TnefType : uint
 	{
-		atpTriples = 0x0000,
 		atpString = 0x0001,
 		atpText = 0x0002,
 		atpDate = 0x0003,
@@ -85,8 +74,7 @@ namespace aspNetMime.Tnef
 		atpLong = 0x0005,
 		atpByte = 0x0006,
 		atpWord = 0x0007,
-		atpDword = 0x0008,
-		atpMax = 0x0009
+		atpDword = 0x0008
 	}
 
 	/// <summary>
