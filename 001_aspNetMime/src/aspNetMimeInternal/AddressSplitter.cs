@@ -43,12 +43,7 @@ namespace aspNetMimeInternal
 		internal static byte[] DataFromStream(Stream stream)
 		{
 			MemoryStream ms = new MemoryStream();
-			byte[] buffer = new byte[8192];
-			int read;
-			while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
-			{
-				ms.Write(buffer, 0, read);
-			}
+			stream.CopyTo(ms);
 			return ms.ToArray();
 		}
 
