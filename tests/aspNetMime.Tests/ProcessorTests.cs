@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Text;
 using Xunit;
@@ -108,14 +109,26 @@ namespace aspNetMime.Tests
 			Assert.Equal(Message(3), File.ReadAllText(Path.Combine(output, "inbox_2.eml")));
 		}
 
+		/// <summary>
+		/// Runs each queued delegate at once, as a form on its own thread would.
+		/// </summary>
+		private class ImmediateInvoke : ISynchronizeInvoke
+		{
+			public bool InvokeRequired { get { return true; } }
+			public IAsyncResult BeginInvoke(Delegate method, object[] args) { method.DynamicInvoke(args); return null; }
+			public object EndInvoke(IAsyncResult result) { return null; }
+			public object Invoke(Delegate method, object[] args) { return method.DynamicInvoke(args); }
+		}
+
 		[Fact]
-		public void DetectsAMailServerDelimiter()
+		public void DetectsAMailServerDelimiterAndQueuesEventsOnTheSynchronizingObject()
 		{
 			string mailbox = Path.Combine(Samples.Folder(), "server.mbx");
 			File.WriteAllText(mailbox, "From ann@example.com Mon May 15 06:07:12 2006\r\n" + Message(1) +
 				"From bob@example.org Mon May 15 06:07:13 2006\r\n" + Message(2));
 			MessageProcessor processor = new MessageProcessor();
 			processor.DetectMBXDelimiter = true;
+			processor.SynchronizingObject = new ImmediateInvoke();
 			int count = 0;
 			processor.ParseMessage += (sender, e) => count++;
 			processor.ProcessMBXFile(mailbox, Encoding.ASCII);

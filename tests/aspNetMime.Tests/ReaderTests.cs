@@ -46,7 +46,9 @@ namespace aspNetMime.Tests
 			string folder = Samples.Folder();
 			string path = Path.Combine(folder, "sample.eml");
 			File.WriteAllText(path, Samples.Multipart(), Encoding.ASCII);
+			File.WriteAllText(Path.Combine(folder, "data.bin"), new string('x', 4000));
 			MimeReader reader = new MimeReader(path);
+			reader.MaxBufferSize = 70000;
 			List<string> files = new List<string>();
 			string file;
 			while ((file = reader.SavePart(folder)) != null)
@@ -59,6 +61,11 @@ namespace aspNetMime.Tests
 			Assert.Equal("<html><body><p>Café <b>au lait</b></p></body></html>", File.ReadAllText(files[3], Encoding.GetEncoding("iso-8859-1")).Trim());
 			Assert.Equal(Path.Combine(folder, "data.bin"), files[5]);
 			Assert.Equal(Samples.Binary, File.ReadAllBytes(files[5]));
+			Assert.Equal(70000, reader.MaxBufferSize);
+
+			File.WriteAllText(Path.Combine(folder, "note.txt"), new string('x', 4000));
+			MimeReader single = new MimeReader(Encoding.ASCII.GetBytes("Content-Type: text/plain; name=\"note.txt\"\r\n\r\nshort"));
+			Assert.Equal("short", File.ReadAllText(single.SavePart(folder)));
 		}
 	}
 }

@@ -86,7 +86,7 @@ namespace aspNetMime {
 					// BeginInvoke returns without waiting for the handler, so the Cancel and
 					// ThrowException values read back in ProcessParse are still the ones set
 					// before the handler ran.
-					this.SynchronizingObject.BeginInvoke(ParseMessage, new object[] { e });
+					this.SynchronizingObject.BeginInvoke(ParseMessage, new object[] { this, e });
 				}
 				else {
 					ParseMessage(this, e);

@@ -255,6 +255,8 @@ namespace aspNetMime
 			{
 				return file;
 			}			
+			_reader.MaxBufferSize = this._maxBufferSize;
+			_reader.ForceGarbageCollection = this.ForceGarbageCollection;
 			MimePart part = new MimePart();
 			part.Headers = Headers;
 
@@ -360,9 +362,7 @@ namespace aspNetMime
 					byte [] boundaryData = System.Text.Encoding.ASCII.GetBytes(boundary);
 
 					file = System.IO.Path.Combine(directory,attachmentName);
-					// OpenOrCreate does not truncate, so shorter content written over an older
-					// file keeps that file's trailing bytes.
-					FileStream stream = System.IO.File.Open(file, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
+					FileStream stream = System.IO.File.Open(file, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
 
 					try
 					{
@@ -420,7 +420,7 @@ namespace aspNetMime
 					Stream stream = null;
 					try
 					{
-						stream = System.IO.File.Open(file, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
+						stream = System.IO.File.Open(file, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
 						_reader.WriteRemainingTo(stream);
 
 					}catch
