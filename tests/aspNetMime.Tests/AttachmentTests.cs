@@ -67,6 +67,15 @@ namespace aspNetMime.Tests
 			Assert.Equal(Long, message.Attachments[1].Data());
 			Assert.Equal("Hello,\r\nbetween\r\nbye\r\n", message.DecodedText());
 			Assert.Empty(new MimeMessage("Subject: files\r\n\r\n" + UUText()).Attachments);
+
+			// The second line holds 37 bytes, so it starts "END"; the end line itself has blanks.
+			byte[] endLike = new byte[82];
+			endLike[45] = 0xBA;
+			endLike[46] = 0x41;
+			UUDecode edge = new UUDecode();
+			edge.ParseString(UUEncode("e.bin", endLike).Replace("end\r\n", " END \r\nafter\r\n"));
+			Assert.Equal(endLike, edge.DecodedParts[0].Data());
+			Assert.Equal("after\r\n", edge.RemainingContents);
 		}
 
 		private static MimePart ZipPart(params string[] entries)

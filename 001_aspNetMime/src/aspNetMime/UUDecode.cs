@@ -134,11 +134,11 @@ namespace aspNetMime
 						}
 							
 
-						// Blank lines inside a block are skipped. Any line that starts with "end",
-						// in any case, closes the block.
+						// Blank lines inside a block are skipped. Only the end line itself, "end" in
+						// any case with blanks around it, closes the block.
 						if ( line.Length == 0 ) continue;
 						
-						if ( line.ToLower().StartsWith( "end" ) )
+						if ( line.Trim().ToLower() == "end" )
 						{
 							keepGoing = false;
 							break;
