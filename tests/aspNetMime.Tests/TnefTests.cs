@@ -71,13 +71,13 @@ namespace aspNetMime.Tests
 		{
 			byte[] properties = Properties(
 				Counted((uint)MapiAttribute.PR_BODY, new byte[] { (byte)'C', (byte)'a', (byte)'f', 0xE9, 0 }),
-				Counted((uint)MapiAttribute.PR_HTML, Encoding.ASCII.GetBytes("<p>Hi</p>")));
+				Counted((uint)MapiAttribute.PR_HTML, Encoding.ASCII.GetBytes("<p>C++ notes: 1+1=2, a+b=c.</p>")));
 			TnefMessage message = new TnefMessage(new TnefBuilder()
 				.Attribute(Message, (uint)TnefAttribute.attOemCodepage, TnefBuilder.Join(BitConverter.GetBytes(1252), BitConverter.GetBytes(0)))
 				.Attribute(Message, (uint)TnefAttribute.attMapiProperties, properties)
 				.ToArray());
 			Assert.Equal("Café", message.PlainBody());
-			Assert.Equal("<p>Hi</p>", message.HtmlBody());
+			Assert.Equal("<p>C++ notes: 1+1=2, a+b=c.</p>", message.HtmlBody());
 			Assert.Equal(1252, ((TnefPart)message.Parts[0]).Value);
 		}
 
@@ -169,6 +169,7 @@ namespace aspNetMime.Tests
 			ArrayList bodies = message.FindMapiProperties(MapiAttribute.PR_BODY, true);
 			Assert.Equal(2, bodies.Count);
 			Assert.Equal("inner body", Encoding.ASCII.GetString((byte[])((MapiProperty)bodies[1]).Value));
+			Assert.Equal("outer body", message.PlainBody());
 			Assert.Equal(3, message.RetrieveMapiProperties(false).Count);
 			Assert.Equal(4, message.RetrieveMapiProperties(true).Count);
 			Assert.Equal(1234, ((MapiProperty)message.RetrieveMapiProperties(false)[1]).Value);
@@ -209,7 +210,7 @@ namespace aspNetMime.Tests
 			TnefPart table = (TnefPart)message.Parts[1];
 			Assert.Single(table.RecipientRows);
 			MapiProperty keywords = (MapiProperty)((TnefPart)message.Parts[2]).MapiProperties[0];
-			Assert.StartsWith("Keywords", keywords.NamedName);
+			Assert.Equal("Keywords", keywords.NamedName);
 			Assert.Equal(new Guid("00020329-0000-0000-C000-000000000046"), keywords.Guid);
 			MapiProperty numbers = (MapiProperty)((TnefPart)message.Parts[2]).MapiProperties[1];
 			Assert.Equal(2, numbers.MultiValues.Count);
@@ -225,6 +226,7 @@ namespace aspNetMime.Tests
 			message.SaveSummary(Path.Combine(folder, "summary.txt"));
 			Assert.Equal(summary, File.ReadAllText(Path.Combine(folder, "summary.txt")));
 
+			File.WriteAllBytes(Path.Combine(folder, "numbers.bin"), new byte[157]);
 			numbers.Save(Path.Combine(folder, "numbers.bin"));
 			Assert.Equal(BitConverter.GetBytes(7), File.ReadAllBytes(Path.Combine(folder, "numbers.bin")));
 			((TnefPart)message.Parts[0]).Save(Path.Combine(folder, "owner.bin"));

@@ -220,7 +220,7 @@ namespace aspNetMime.Tnef
 		public void Save(string path)
 		{
 			//Open file for writing
-			FileStream fileStream = File.OpenWrite(path);
+			FileStream fileStream = File.Create(path);
 			
 			//Select data based on type of content this property holds
 			byte[] data = this.Data;
@@ -282,7 +282,7 @@ namespace aspNetMime.Tnef
 				else if(nameType == 1)
 				{
 					mapiProperty._namedName = System.Text.Encoding.Unicode.GetString(
-						TnefUtility.PartFinder.ExtractBytes(reader, nameSize, 4) );
+						TnefUtility.PartFinder.ExtractBytes(reader, nameSize, 4) ).TrimEnd('\0');
 				}
 			}
 

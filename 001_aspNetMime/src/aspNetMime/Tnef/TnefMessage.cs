@@ -164,6 +164,7 @@ namespace aspNetMime.Tnef
 							if (prop != null && prop.Value != null)
 							{
 								sReturn = this.Encoding.GetString((byte[])prop.Value);
+								break;
 							}
 						}
 					}
@@ -188,14 +189,7 @@ namespace aspNetMime.Tnef
 							MapiProperty prop = arProps[i] as MapiProperty;
 							if (prop != null && prop.Value != null)
 							{
-								try
-								{
-									sReturn = System.Text.Encoding.UTF7.GetString((byte[])prop.Value);
-								}
-								catch
-								{
-									sReturn = this.Encoding.GetString((byte[])prop.Value);
-								}
+								sReturn = this.Encoding.GetString((byte[])prop.Value);
 								break;
 							}
 						}
