@@ -82,6 +82,16 @@ namespace aspNetMime.Tests
 			part.MarkAsInLine();
 			Assert.True(part.IsInline());
 			Assert.Equal(string.Empty, part.InlineName());
+
+			// The charset is set before the body is encoded, and a new Content-Type writes it.
+			MimePart german = MimePart.CreateFromString("Grüße ä", "utf-8", MimeEncoding.Base64);
+			Assert.Equal("Grüße ä", german.DecodedText());
+			MimePart reread = new MimePart(german.ToString());
+			Assert.Equal("utf-8", reread.CharSet);
+			Assert.Equal("Grüße ä", reread.DecodedText());
+			MimeMessage message = new MimeMessage();
+			message.Boundary = "=_b2";
+			Assert.Equal("=_b2", new MimeMessage(message.ToString()).Boundary);
 		}
 	}
 }

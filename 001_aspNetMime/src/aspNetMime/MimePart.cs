@@ -1310,13 +1310,12 @@ namespace aspNetMime{
         /// <param name="mimeEncoding">Mime Encoding</param>
         public static MimePart CreateFromString(String contents, String characterSet, MimeEncoding mimeEncoding) {
             MimePart part = new MimePart();
-            // SetRawText reads the charset before CharSet is assigned below, so the body is
-            // encoded using DefaultCharSet.
-            part.SetRawText(contents, mimeEncoding);
-            part.MimeEncoding = mimeEncoding;
+            // CharSet is assigned first, because SetRawText encodes the body in the part's charset.
             if (characterSet != null) {
                 part.CharSet = characterSet;
             }
+            part.SetRawText(contents, mimeEncoding);
+            part.MimeEncoding = mimeEncoding;
             return part;
         }
         #endregion
@@ -1575,8 +1574,7 @@ namespace aspNetMime{
                 }
             }
             if (h == null) {
-                h = new Header();
-                h.Name = header;
+                h = new Header(header, String.Empty);
                 headerCol.Add(h);
             }
             // A null or blank value removes the parameter instead of storing an empty one.
