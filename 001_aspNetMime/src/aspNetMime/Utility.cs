@@ -473,9 +473,9 @@ namespace aspNetMime
 				// +1200 becomes 18:07 on the previous day.
 				dt = aspNetMime.Utility.ApplyOffset( offsetValue, dt );
 
-				// The offset used is the local one as of now, not as of the parsed date, so dates
-				// on the other side of a daylight-saving change are off by the DST difference.
-				TimeSpan dateOffset =  GetOffset();
+				// The local offset in force at the parsed date, so daylight saving is applied as of
+				// that date.
+				TimeSpan dateOffset =  GetOffset( dt );
 
 				dt = dt + dateOffset;
 			} 
@@ -795,10 +795,10 @@ namespace aspNetMime
 			return retVal;
 		}
         
-		private static TimeSpan GetOffset() 
+		private static TimeSpan GetOffset( DateTime utcDate ) 
 		{
-			TimeZone tz = TimeZone.CurrentTimeZone;
-			TimeSpan dtOffset = tz.GetUtcOffset( DateTime.Now );
+			TimeZoneInfo tz = TimeZoneInfo.Local;
+			TimeSpan dtOffset = tz.GetUtcOffset( DateTime.SpecifyKind( utcDate, DateTimeKind.Utc ) );
 			return dtOffset;
 		}
 
