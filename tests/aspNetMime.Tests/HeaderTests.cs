@@ -27,6 +27,9 @@ namespace aspNetMime.Tests
 				Assert.Equal("one two", headers["X-Long"].Value);
 				Assert.Equal("Grüße und Köln Dom", headers["subject"].Value);
 			}
+			// RFC 2231 segments are joined when the first one opens the parameter text.
+			Header segmented = new Header("Content-Type: application/pdf;name*0=\"long \";\r\n name*1=\"file.pdf\"");
+			Assert.Equal("long file.pdf", segmented.HeaderParameters["name"]);
 		}
 
 		[Theory]

@@ -332,9 +332,8 @@ namespace aspNetMime
             string quotedTextTemp = StringDecoder.Decode("ᓗᓊᓖᓎᒓᒙᒦ");
             int symIndexOf = symbols.ToLower().IndexOf(quotedTextTemp);
 
-            // This test is > 0 and not >= 0, so a match at the very start of the parameter text
-            // does not trigger the rebuild.
-            if (symIndexOf > 0)
+            // A match anywhere in the parameter text, at its very start too, triggers the rebuild.
+            if (symIndexOf >= 0)
             {
                 StringBuilder symBuilder = new StringBuilder();
                 StringReader symReader = new StringReader(symbols.Trim());
