@@ -109,6 +109,24 @@ namespace aspNetMime.Tests
 			Assert.Equal(Message(3), File.ReadAllText(Path.Combine(output, "inbox_2.eml")));
 		}
 
+		[Fact]
+		public void DetectsAPlainFromDelimiterAndReportsEachMailboxMessageByName()
+		{
+			string mailbox = Path.Combine(Samples.Folder(), "tb.mbx");
+			File.WriteAllText(mailbox, "From - Mon Dec 14 10:00:00 2026\r\nFrom: ann@example.com\r\nSubject: one\r\n\r\nfromage\r\n" +
+				"From - Mon Dec 14 10:00:01 2026\r\nFrom: bob@example.com\r\nSubject: two\r\n\r\nbody\r\n");
+			MessageProcessor processor = new MessageProcessor();
+			processor.DetectMBXDelimiter = true;
+			processor.Report = new MimeReport(true, true);
+			processor.ProcessMBXFile(mailbox);
+			System.Data.DataRowCollection rows = processor.Report.BaseDataSet.Tables[0].Rows;
+			Assert.Equal(2, rows.Count);
+			Assert.Equal("<ann@example.com>", rows[0]["From"]);
+			Assert.Equal("<bob@example.com>", rows[1]["From"]);
+			Assert.Equal("tb_0.eml", rows[0]["Filename"]);
+			Assert.Equal("tb_1.eml", rows[1]["Filename"]);
+		}
+
 		/// <summary>
 		/// Runs each queued delegate at once, as a form on its own thread would.
 		/// </summary>

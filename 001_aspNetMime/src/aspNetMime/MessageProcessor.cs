@@ -284,6 +284,7 @@ namespace aspNetMime {
 								// Each message is named after the mailbox and its number; for
 								// "inbox.mbx" the first is "inbox_0.eml".
 								filename = string.Format(filenameFormat, messageNumber);
+								msg.Filename = filename;
 								msg.Parse(delimbreak, encoding);
 								AddToReport(msg);
 								// Data is set only after a successful load and report add, so it
@@ -323,6 +324,7 @@ namespace aspNetMime {
 					byte[] data = null;
 					try {
 						filename = string.Format(filenameFormat, messageNumber);
+						msg.Filename = filename;
 						msg.Parse(delimbreak, encoding);
 						AddToReport(msg);
 						data = encoding.GetBytes(delimbreak);
@@ -498,9 +500,9 @@ namespace aspNetMime {
 						this.MBXRegexDelimiter = mailserver;
 					}
 					else if (xline.StartsWith("from")) {
-						// Without a trailing space this prefix matches any line starting with
-						// "from", including header or body text such as "fromage".
-						MBXDelimiter = "From";
+						// The trailing space keeps "From:" headers and text such as "fromage" from
+						// matching.
+						MBXDelimiter = "From ";
 						_mBXRegexDelimiter = null;
 					}
 				}
