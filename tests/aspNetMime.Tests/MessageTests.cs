@@ -57,6 +57,13 @@ namespace aspNetMime.Tests
 			MimeMessage fromFile = new MimeMessage();
 			fromFile.Parse(File.ReadAllBytes(path));
 			AssertSample(fromFile);
+
+			// The two bytes of the "é" fall on either side of the first 65535-byte read.
+			string split = "Subject: u\r\nX-Pad: " + new string('a', 65515) + "\u00e9\r\n\r\nbody text";
+			MimeMessage utf8 = new MimeMessage();
+			utf8.Parse(new MemoryStream(Encoding.UTF8.GetBytes(split)), Encoding.UTF8);
+			Assert.EndsWith("a\u00e9", utf8.Headers["x-pad"].Value);
+			Assert.Equal("body text", Encoding.UTF8.GetString(utf8.Data()));
 		}
 
 		[Fact]

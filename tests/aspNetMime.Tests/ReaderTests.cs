@@ -26,6 +26,17 @@ namespace aspNetMime.Tests
 			Assert.Equal("Grüße, this line is soft broken.\r\n", parts[2].DecodedText());
 			Assert.Equal("<html><body><p>Café <b>au lait</b></p></body></html>", parts[3].DecodedText().Trim());
 			Assert.Equal(100000, reader.MaxBufferSize);
+
+			// After the first boundary, the "é" of the next part's header straddles the first read.
+			string head = "Content-Type: multipart/mixed; boundary=\"b\"\r\n\r\n--b\r\n\r\none\r\n--b\r\nX-Pad: ";
+			MimeReader utf8 = new MimeReader();
+			utf8.Encoding = Encoding.UTF8;
+			utf8.LoadBinary(Encoding.UTF8.GetBytes(head + new string('a', 65534 - head.Length) + "\u00e9\r\n\r\nbody text\r\n--b--\r\n"));
+			utf8.ReadPart();
+			utf8.ReadPart();
+			part = utf8.ReadPart();
+			Assert.EndsWith("a\u00e9", part.Headers["x-pad"].Value);
+			Assert.Equal("body text\r\n", Encoding.UTF8.GetString(part.Data()));
 		}
 
 		[Fact]
@@ -66,6 +77,12 @@ namespace aspNetMime.Tests
 			File.WriteAllText(Path.Combine(folder, "note.txt"), new string('x', 4000));
 			MimeReader single = new MimeReader(Encoding.ASCII.GetBytes("Content-Type: text/plain; name=\"note.txt\"\r\n\r\nshort"));
 			Assert.Equal("short", File.ReadAllText(single.SavePart(folder)));
+
+			// A multipart cut off before its closing boundary: the last part runs to the end.
+			MimeReader cut = new MimeReader(Encoding.ASCII.GetBytes("Content-Type: multipart/mixed; boundary=\"b\"\r\n\r\n--b\r\n" +
+				"Content-Type: text/plain; name=\"cut.txt\"\r\n\r\nno closing line"));
+			cut.SavePart(folder);
+			Assert.Equal("no closing line", File.ReadAllText(cut.SavePart(folder)));
 		}
 	}
 }

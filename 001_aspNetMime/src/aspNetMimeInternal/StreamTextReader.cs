@@ -343,6 +343,9 @@ namespace aspNetMimeInternal
 					readSize = readSize * 2;
 					if (FillBuffer(readSize) == 0)
 					{
+						// Without a boundary the carried tail is the end of the part.
+						fileStream.Write(subReturnBytes, 0, subReturnBytes.Length);
+						fileStream.Flush();
 						break;
 					}
 					byte[] readSequence = TakeBufferedBytes();
@@ -369,8 +372,8 @@ namespace aspNetMimeInternal
 				Buffer.BlockCopy(remaining, index, this.byteBuffer, 0, this.byteBuffer.Length);
 				this.bytesRead = this.byteBuffer.Length;
 				this.charIndex = 0;
-				this.charBuffer = new char[encoding.GetCharCount(this.byteBuffer, 0, this.byteBuffer.Length)];
-				encoding.GetChars(this.byteBuffer, 0, this.byteBuffer.Length, this.charBuffer, 0);
+				this.charBuffer = new char[encoding.GetDecoder().GetCharCount(this.byteBuffer, 0, this.byteBuffer.Length)];
+				encoding.GetDecoder().GetChars(this.byteBuffer, 0, this.byteBuffer.Length, this.charBuffer, 0);
 			}
 			remaining = null;
 		}
@@ -440,8 +443,8 @@ namespace aspNetMimeInternal
 				Buffer.BlockCopy(foundMemoryTo, index, this.byteBuffer, 0, this.byteBuffer.Length);
 				this.bytesRead = this.byteBuffer.Length;
 				this.charIndex = 0;
-				this.charBuffer = new char[encoding.GetCharCount(this.byteBuffer, 0, this.byteBuffer.Length)];
-				encoding.GetChars(this.byteBuffer, 0, this.byteBuffer.Length, this.charBuffer, 0);
+				this.charBuffer = new char[encoding.GetDecoder().GetCharCount(this.byteBuffer, 0, this.byteBuffer.Length)];
+				encoding.GetDecoder().GetChars(this.byteBuffer, 0, this.byteBuffer.Length, this.charBuffer, 0);
 				foundMemoryTo = null;
 			}
 			remaining = null;
@@ -486,8 +489,13 @@ namespace aspNetMimeInternal
 				{
 					sizeToRead = this.baseBufferSize;
 				}
-				this.byteBuffer = new byte[sizeToRead];
-				this.bytesRead = this.stream.Read(this.byteBuffer, 0, this.byteBuffer.Length);
+				// Bytes of a character split by the previous read were not decoded; they go in
+				// front of the new bytes, so each buffer starts on a character.
+				int carried = Math.Max(0, this.bytesRead - this.encoding.GetByteCount(this.charBuffer));
+				byte[] previous = this.byteBuffer;
+				this.byteBuffer = new byte[carried + sizeToRead];
+				Buffer.BlockCopy(previous, this.bytesRead - carried, this.byteBuffer, 0, carried);
+				this.bytesRead = carried + this.stream.Read(this.byteBuffer, carried, sizeToRead);
 				if (this.bytesRead == 0)
 				{
 					this.charBuffer = new char[0];
@@ -518,6 +526,8 @@ namespace aspNetMimeInternal
 				this.charIndex = this.charBuffer.Length;
 				returnBytes = new byte[this.bytesRead - requiredBytes];
 				Buffer.BlockCopy(this.byteBuffer, requiredBytes, returnBytes, 0, returnBytes.Length);
+				// The bytes are handed out, so the next FillBuffer carries none of them over.
+				this.bytesRead = requiredBytes;
 			}
 			return returnBytes;
 		}
