@@ -128,30 +128,36 @@ namespace aspNetMime.Tests
 		}
 
 		/// <summary>
-		/// Runs each queued delegate at once, as a form on its own thread would.
+		/// Like a form on its own thread: Invoke runs the delegate while the caller waits, and
+		/// BeginInvoke only queues it.
 		/// </summary>
-		private class ImmediateInvoke : ISynchronizeInvoke
+		internal class FormThread : ISynchronizeInvoke
 		{
+			public readonly List<Delegate> Queued = new List<Delegate>();
 			public bool InvokeRequired { get { return true; } }
-			public IAsyncResult BeginInvoke(Delegate method, object[] args) { method.DynamicInvoke(args); return null; }
+			public IAsyncResult BeginInvoke(Delegate method, object[] args) { Queued.Add(method); return null; }
 			public object EndInvoke(IAsyncResult result) { return null; }
 			public object Invoke(Delegate method, object[] args) { return method.DynamicInvoke(args); }
 		}
 
 		[Fact]
-		public void DetectsAMailServerDelimiterAndQueuesEventsOnTheSynchronizingObject()
+		public void DetectsAMailServerDelimiterAndRaisesEventsThroughTheSynchronizingObject()
 		{
 			string mailbox = Path.Combine(Samples.Folder(), "server.mbx");
 			File.WriteAllText(mailbox, "From ann@example.com Mon May 15 06:07:12 2006\r\n" + Message(1) +
 				"From bob@example.org Mon May 15 06:07:13 2006\r\n" + Message(2));
 			MessageProcessor processor = new MessageProcessor();
 			processor.DetectMBXDelimiter = true;
-			processor.SynchronizingObject = new ImmediateInvoke();
+			processor.SynchronizingObject = new FormThread();
 			int count = 0;
 			processor.ParseMessage += (sender, e) => count++;
 			processor.ProcessMBXFile(mailbox, Encoding.ASCII);
 			Assert.NotNull(processor.MBXRegexDelimiter);
 			Assert.Equal(2, count);
+			// The handler has run before the processor reads its Cancel back.
+			processor.ParseMessage += (sender, e) => e.Cancel = true;
+			processor.ProcessMBXFile(mailbox, Encoding.ASCII);
+			Assert.Equal(3, count);
 		}
 	}
 }

@@ -87,6 +87,7 @@ namespace aspNetMime.Tests
 		public void ListenersEditAndCancelRows()
 		{
 			MimeReport report = new MimeReport(true, true);
+			report.SynchronizingObject = new ProcessorTests.FormThread();
 			report.ReportAddingRow += (sender, e) => {
 				if (e.MimeMessage.Filename == "skip.eml")
 				{

@@ -83,10 +83,9 @@ namespace aspNetMime {
 			// stored processing exception itself.
 			if (ParseMessage != null) {
 				if (this.SynchronizingObject != null) {
-					// BeginInvoke returns without waiting for the handler, so the Cancel and
-					// ThrowException values read back in ProcessParse are still the ones set
-					// before the handler ran.
-					this.SynchronizingObject.BeginInvoke(ParseMessage, new object[] { this, e });
+					// Invoke waits for the handler, so ProcessParse reads back the Cancel and
+					// ThrowException values that it set.
+					this.SynchronizingObject.Invoke(ParseMessage, new object[] { this, e });
 				}
 				else {
 					ParseMessage(this, e);

@@ -95,7 +95,7 @@ namespace aspNetMime {
 		DataSet dataSet;
 		
 		
-		/// <summary>The object in which this report should synchronize itself asynchronously</summary>
+		/// <summary>The object in which this report should synchronize itself</summary>
 		/// <value>Syncronization host object</value>
 		/// <remarks>If <see cref="SynchronizingObject"/> is null then this object will synchronize within a context</remarks>
 		public System.ComponentModel.ISynchronizeInvoke SynchronizingObject {
@@ -236,10 +236,8 @@ namespace aspNetMime {
 			{
 				if( synchronizingObject != null )
 				{
-					// BeginInvoke does not wait, so the handler may run after this returns and its
-					// Cancel is never seen by AddToReport; cancelling only works when there is no
-					// SynchronizingObject.
-					synchronizingObject.BeginInvoke( reportAddingRow, new object[2] { this, e } );
+					// Invoke waits for the handler, so AddToReport sees its Cancel and row edits.
+					synchronizingObject.Invoke( reportAddingRow, new object[2] { this, e } );
 				}
 				else
 				{
