@@ -76,6 +76,11 @@ namespace aspNetMime.Tests
 			edge.ParseString(UUEncode("e.bin", endLike).Replace("end\r\n", " END \r\nafter\r\n"));
 			Assert.Equal(endLike, edge.DecodedParts[0].Data());
 			Assert.Equal("after\r\n", edge.RemainingContents);
+
+			// "!2" holds one byte; its group lacks the trailing blanks that some mailers strip.
+			UUDecode shortGroup = new UUDecode();
+			shortGroup.ParseString("begin 644 h.txt\r\n!2\r\nend\r\n");
+			Assert.Equal(Encoding.ASCII.GetBytes("H"), shortGroup.DecodedParts[0].Data());
 		}
 
 		private static MimePart ZipPart(params string[] entries)

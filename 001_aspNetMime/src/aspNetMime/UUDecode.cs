@@ -160,12 +160,12 @@ namespace aspNetMime
 						int x = 1;
 						while ( a < lineLength && x < b.Length ) 
 						{
-							byte[] dum = new byte[ 4 ];
+							byte[] dum = new byte[ 4 ] { 32, 32, 32, 32 };
 
 							dum[ 0 ] = b[ x ];
 
-							// A short final group leaves the missing slots at zero, which decode
-							// as if they held a space.
+							// A short final group leaves the missing slots holding a space, which
+							// decodes to zero.
 							if ( ( x + 1 ) < b.Length )
 							{
 								dum[ 1 ] = b[ x + 1 ];
