@@ -19,6 +19,9 @@ namespace aspNetMime.Tests
 			Assert.Equal(MimeEncoding.Base64, encoded.NameEncoding);
 			Assert.Equal("utf-8", encoded.CharSet);
 
+			// Without brackets the address is matched against Pattern, in any letter case.
+			Assert.Equal("ann@Mail.Example.COM", new Address(" ann@Mail.Example.COM").EmailAddress.Trim());
+
 			Address noAt = new Address("<postmaster>");
 			Assert.Equal("postmaster", noAt.Alias());
 			Assert.Equal("postmaster", noAt.Domain());

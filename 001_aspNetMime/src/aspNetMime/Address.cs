@@ -283,7 +283,7 @@ namespace aspNetMime
 			int indexOfBracketClose = this.m_rawaddress.LastIndexOf(">");
 			// Built from the per-instance Pattern, not the static compiled regex, so changing
 			// Pattern before Parse changes the match; a null Pattern makes this constructor throw.
-			Regex regx = new Regex(this.m_pattern);
+			Regex regx = new Regex(this.m_pattern, RegexOptions.IgnoreCase);
 
 			// check if there are the brackets; if so, the part before them is the name
 			if (indexOfBracketOpen > 0)
