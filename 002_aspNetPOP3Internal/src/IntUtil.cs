@@ -162,7 +162,7 @@ namespace aspNetPOP3Internal
             // Loops while a full 64-byte block remains; a shorter tail is left for the copy below.
             while((index + 63) < cbSize)
             {
-               this.MD5Transform(this._buffer, array, index);
+               this.MD5Transform(this._buffer, array, ibStart + index);
                index += 64;
             }
             // After a transform the pending block is empty, so the tail goes to its start.

@@ -47,9 +47,14 @@ namespace aspNetMime.Tests
 		[InlineData("", "31d6cfe0d16ae931b73c59d7e0c089c0")]
 		[InlineData("abc", "a448017aaf21d8525fc10ae87aa6729d")]
 		[InlineData("12345678901234567890123456789012345678901234567890123456789012345678901234567890", "e33b4ddc9c38f2199c3e7b164fcc0536")]
+		[InlineData("1234567890123456789012345678901234567890123456789012345678901234567890123456789012345678901234567890123456789012345678901234567890123456789012345678901234567890", "479b75aa4f793321dd4892a22bc8eb75")]
 		public void Md4DigestsKnownInputs(string input, string digest)
 		{
 			byte[] hash = new Md4Digest().ComputeHash(Encoding.ASCII.GetBytes(input));
+			Assert.Equal(digest, BitConverter.ToString(hash).Replace("-", "").ToLower());
+			// The same bytes three places into a larger buffer.
+			byte[] shifted = Encoding.ASCII.GetBytes("abc" + input + "xyz");
+			hash = new Md4Digest().ComputeHash(shifted, 3, input.Length);
 			Assert.Equal(digest, BitConverter.ToString(hash).Replace("-", "").ToLower());
 		}
 	}
