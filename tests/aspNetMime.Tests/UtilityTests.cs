@@ -58,6 +58,21 @@ namespace aspNetMime.Tests
 			Assert.Equal(new TimeSpan(5, 30, 0), Utility.GMTOffset("Mon, 15 May 2006 06:07:12 -0530"));
 			Assert.Equal(TimeSpan.Zero, Utility.GMTOffset("Mon, 15 May 2006 06:07:12 GMT"));
 			Assert.Throws<MimeException>(() => Utility.FromEmailDate("nonsense"));
+
+			// Local time takes the offset in force at the date itself, summer or winter.
+			string zone = Environment.GetEnvironmentVariable("TZ");
+			try
+			{
+				Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+				TimeZoneInfo.ClearCachedData();
+				Assert.Equal(new DateTime(2026, 7, 15, 14, 0, 0), Utility.FromEmailDate("Wed, 15 Jul 2026 12:00:00 +0000"));
+				Assert.Equal(new DateTime(2026, 12, 15, 13, 0, 0), Utility.FromEmailDate("Tue, 15 Dec 2026 12:00:00 +0000"));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("TZ", zone);
+				TimeZoneInfo.ClearCachedData();
+			}
 		}
 
 		[Fact]
