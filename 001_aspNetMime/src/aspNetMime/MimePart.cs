@@ -856,8 +856,11 @@ namespace aspNetMime{
 						throw nse;
 					}
 				}  
-            this.WriteToStream(fs);
-            fs.Close();
+            try {
+                this.WriteToStream(fs);
+            } finally {
+                fs.Close();
+            }
 			fs = null;
 			return true;
 		}
@@ -870,9 +873,12 @@ namespace aspNetMime{
             // Creates or truncates the file at path and writes the bytes from Data(), unlike Save
             // which picks a name inside a folder.
             FileStream fs = File.Create(path);
-            byte[] data = this.Data();
-            fs.Write(data, 0, data.Length);
-            fs.Close();
+            try {
+                byte[] data = this.Data();
+                fs.Write(data, 0, data.Length);
+            } finally {
+                fs.Close();
+            }
             fs = null;
             return true;
         }

@@ -346,6 +346,8 @@ namespace aspNetMime
 					}
 				}catch
 				{
+					swriter.Close();
+					throw;
 				}
 				
 				swriter.Flush();

@@ -761,10 +761,13 @@ namespace aspNetMime {
 			FileStream fs = new FileStream( path, FileMode.Create );
 			StreamWriter sw = new StreamWriter( fs, encoding );
 
-			sw.Write( this.ToStringInValueSeparatedFormat( includeColumnNames ) );
-			sw.Flush();
-			sw.Close();
-			fs.Close();
+			try {
+				sw.Write( this.ToStringInValueSeparatedFormat( includeColumnNames ) );
+				sw.Flush();
+			} finally {
+				sw.Close();
+				fs.Close();
+			}
 		}
 		
 		

@@ -130,9 +130,15 @@ namespace aspNetMimeInternal
             {
                 // Flush(save) content to disk
                 FileStream outPut = System.IO.File.Create(fullFilename);
-                outPut.Write(this.Value, 0, this.Value.Length);
-                outPut.Flush();
-                outPut.Close();
+                try
+                {
+                    outPut.Write(this.Value, 0, this.Value.Length);
+                    outPut.Flush();
+                }
+                finally
+                {
+                    outPut.Close();
+                }
             }
         }
 

@@ -48,9 +48,15 @@ namespace aspNetMime.Tnef
 			{
 				System.IO.FileStream fs = System.IO.File.OpenRead(path);
 				mBinaryReader = new System.IO.BinaryReader(fs);
-				ReadToEnd();
-				mBinaryReader.Close();
-				fs.Close();
+				try
+				{
+					ReadToEnd();
+				}
+				finally
+				{
+					mBinaryReader.Close();
+					fs.Close();
+				}
 			}
 			/// <summary>
 			/// Instantiates and parses TNEF data bytes.
@@ -380,14 +386,20 @@ namespace aspNetMime.Tnef
 					string filename = System.DateTime.Now.ToString(aspNetMimeInternal.StringDecoder.Decode("ᓢᓢᓢᓢᒖᒶᒶᒖᓍᓍᒗᒱᒱᒗᓖᓖᒗᓜᓜᒗᓏᓏᓏᓏᒗᓛᓅᓝᓅᓏ"));
 					path = System.IO.Path.Combine(path, filename);
 				}
-				System.IO.FileStream fs = System.IO.File.Create(path);
 				byte[] data = this.RtfData();
-				if (data != null)
+				System.IO.FileStream fs = System.IO.File.Create(path);
+				try
 				{
-					fs.Write(data, 0, data.Length);
-					fs.Flush();
+					if (data != null)
+					{
+						fs.Write(data, 0, data.Length);
+						fs.Flush();
+					}
 				}
-				fs.Close();
+				finally
+				{
+					fs.Close();
+				}
 			}
 
 			/// <summary>

@@ -357,11 +357,14 @@ namespace aspNetMime.Tnef {
 		public void Save(string path) {
 			// The file is created or truncated even when there is no data, leaving an empty file.
 			FileStream fs = File.Create(path);
-			if(this.Data!=null && this.Data.Length>0) {
-				fs.Write(this.Data, 0, this.Data.Length);
-				fs.Flush();
+			try {
+				if(this.Data!=null && this.Data.Length>0) {
+					fs.Write(this.Data, 0, this.Data.Length);
+					fs.Flush();
+				}
+			} finally {
+				fs.Close();
 			}
-			fs.Close();
 		}
 	}
 }
