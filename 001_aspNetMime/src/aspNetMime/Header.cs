@@ -270,7 +270,7 @@ namespace aspNetMime
         /// </summary>
         public void Parse(string completeHeader)
         {
-            // Parse first resets the name, value and parameters, so a Header that is parsed again
+            // Parse first resets the name, value, parameters and addresses, so a Header parsed again
             // keeps nothing from the earlier parse. An early return leaves the name and value
             // empty and the parameter collection at count 0.
             int semicolon = 0;
@@ -278,6 +278,7 @@ namespace aspNetMime
             this.parameters = new NameValueCollection(0);
             this.headerName = string.Empty;
             this.headerValue = string.Empty;
+            this.addresses = null;
             semicolon = completeHeader.IndexOf(StringDecoder.Decode("ᒣ"));
             if (semicolon < 0)
             {

@@ -317,10 +317,10 @@ namespace aspNetMime{
         /// </summary>
         public MimePart(string text, MimePart parent, Encoding encoding)
             : this() {
+			this.parent = parent;
                 // A null encoding is replaced using this part's charset lookup. The part has no
                 // headers yet at this point, so the parent chain or the default decides.
                 if (encoding == null) { encoding = ResolveEncoding(); }
-			this.parent = parent;
             Parse(text, encoding);
 		}
 
@@ -965,6 +965,7 @@ namespace aspNetMime{
         public void SetRawText(byte[] data, MimeEncoding encoding) {
             if (data == null || data.Length == 0) {
                 this.rawText = String.Empty;
+                return;
             }
 
             if (encoding == MimeEncoding.Base64) {

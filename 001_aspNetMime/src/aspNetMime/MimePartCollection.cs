@@ -74,10 +74,10 @@ namespace aspNetMime
 		/// <returns></returns>
 		public bool Contains(MimePart mimePart) 
 		{
-			// A null argument returns true, even when the collection is empty.
+			// A null argument is looked up as it is, since Add stores null as well.
 			if (mimePart == null)
 			{
-				return true;
+				return base.InnerList.Contains(null);
 			}
 
 			for (int i=base.InnerList.Count-1; i>=0; i--)

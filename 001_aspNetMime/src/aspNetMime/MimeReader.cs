@@ -66,13 +66,12 @@ namespace aspNetMime
 		{
 			get 
 			{
-				// Before any load there is no internal reader, so int.MaxValue is reported even if
-				// a smaller value was set.
+				// Before any load there is no internal reader, so the value set is reported.
 				if(_reader != null)
 				{
 					return _reader.MaxBufferSize;
 				}
-				return int.MaxValue;
+				return _maxBufferSize;
 			}
 			set { _maxBufferSize = value; }
 		}

@@ -170,10 +170,9 @@ namespace aspNetMime.Tnef {
 						int rowCount = r.ReadInt32();
 						if(rowCount>0) {
 							ArrayList properties;
-							if(this._MapiProperties==null)
-								this._MapiProperties = new ArrayList();
-							if(this._RecipientRows==null)
-								this._RecipientRows = new ArrayList();
+							// A new Parse replaces the rows and properties of an earlier one.
+							this._MapiProperties = new ArrayList();
+							this._RecipientRows = new ArrayList();
 							// The loop also stops at end of stream, so a row count larger than the
 							// rows present cannot read past the data.
 							for(int r2=0; r2<rowCount && r.BaseStream.Position<r.BaseStream.Length; r2++) {
