@@ -243,104 +243,107 @@ namespace aspNetMime {
 				throw new ArgumentNullException("mailboxPath", "Parameter 'mailboxPath' is null or empty.");
 			}
 			var reader = new StreamReader(mailboxPath, encoding);
-			int messageNumber = 0;
-			string filenameFormat = Path.GetFileNameWithoutExtension(mailboxPath);
-			filenameFormat += "_{0}.eml";
-			string delimbreak = null;
-			var sb = new StringBuilder();
-			bool isAbort = false;
-			// Leading blank lines are skipped, so the first non-empty line decides delimiter
-			// detection.
-			string delims = reader.ReadLine();
-			while (delims != null && delims.Length == 0) {
-				delims = reader.ReadLine();
-			}
-			if (delims != null) {
-				if (DetectMBXDelimiter) {
-					// Detection runs once, on the first non-empty line, and may replace
-					// MBXDelimiter or MBXRegexDelimiter for this and later calls.
-					DetectMBXRegexDelimiter(delims);
+			try {
+				int messageNumber = 0;
+				string filenameFormat = Path.GetFileNameWithoutExtension(mailboxPath);
+				filenameFormat += "_{0}.eml";
+				string delimbreak = null;
+				var sb = new StringBuilder();
+				bool isAbort = false;
+				// Leading blank lines are skipped, so the first non-empty line decides delimiter
+				// detection.
+				string delims = reader.ReadLine();
+				while (delims != null && delims.Length == 0) {
+					delims = reader.ReadLine();
 				}
-				// The plain delimiter is compared in lower case, because every line is lowered
-				// before matching.
-				string delimbreaker = MBXDelimiter.ToLower();
-				Regex mbxDelimiter = MBXRegexDelimiter;
-				string currentLine;
-				do {
-					string delim = delims.ToLower(CultureInfo.CurrentCulture);
-					// A delimiter line ends the message gathered so far and is not itself part of
-					// any message.
-					if (IsMBXDelimiter(delim, mbxDelimiter, delimbreaker)) {
-						delimbreak = sb.ToString();
-						// A delimiter at the very start of the file, or two in a row, gives an
-						// empty buffer and produces no message or event.
-						if (delimbreak.Length > 0) {
-							Exception exc = null;
-							MimeMessage msg = new MimeMessage();
-							string filename = null;
-							byte[] data = null;
-							try {
-								// Each message is named after the mailbox and its number; for
-								// "inbox.mbx" the first is "inbox_0.eml".
-								filename = string.Format(filenameFormat, messageNumber);
-								msg.Filename = filename;
-								msg.Parse(delimbreak, encoding);
-								AddToReport(msg);
-								// Data is set only after a successful load and report add, so it
-								// is null for a message that failed.
-								data = encoding.GetBytes(delimbreak);
+				if (delims != null) {
+					if (DetectMBXDelimiter) {
+						// Detection runs once, on the first non-empty line, and may replace
+						// MBXDelimiter or MBXRegexDelimiter for this and later calls.
+						DetectMBXRegexDelimiter(delims);
+					}
+					// The plain delimiter is compared in lower case, because every line is lowered
+					// before matching.
+					string delimbreaker = MBXDelimiter.ToLower();
+					Regex mbxDelimiter = MBXRegexDelimiter;
+					string currentLine;
+					do {
+						string delim = delims.ToLower(CultureInfo.CurrentCulture);
+						// A delimiter line ends the message gathered so far and is not itself part of
+						// any message.
+						if (IsMBXDelimiter(delim, mbxDelimiter, delimbreaker)) {
+							delimbreak = sb.ToString();
+							// A delimiter at the very start of the file, or two in a row, gives an
+							// empty buffer and produces no message or event.
+							if (delimbreak.Length > 0) {
+								Exception exc = null;
+								MimeMessage msg = new MimeMessage();
+								string filename = null;
+								byte[] data = null;
+								try {
+									// Each message is named after the mailbox and its number; for
+									// "inbox.mbx" the first is "inbox_0.eml".
+									filename = string.Format(filenameFormat, messageNumber);
+									msg.Filename = filename;
+									msg.Parse(delimbreak, encoding);
+									AddToReport(msg);
+									// Data is set only after a successful load and report add, so it
+									// is null for a message that failed.
+									data = encoding.GetBytes(delimbreak);
+								}
+								catch (Exception exc2) {
+									exc = exc2;
+								}
+								ProcessParse(filename, data, ref msg, ref exc, out isAbort);
+								msg = null;
+								if (isAbort) {
+									break;
+								}
+								messageNumber++;
 							}
-							catch (Exception exc2) {
-								exc = exc2;
-							}
-							ProcessParse(filename, data, ref msg, ref exc, out isAbort);
-							msg = null;
-							if (isAbort) {
-								break;
-							}
-							messageNumber++;
+							sb = new StringBuilder();
 						}
-						sb = new StringBuilder();
+						else {
+							sb.Append(delims);
+							// Lines are rejoined with CRLF whatever line ending the file used, so each
+							// message text ends with "\r\n".
+							sb.Append("\r\n");
+						}
+						currentLine = reader.ReadLine();
+						delims = currentLine;
+					} while (currentLine != null);
+				}
+				// The last message has no closing delimiter and is flushed here, unless a listener
+				// cancelled.
+				if (!isAbort) {
+					delimbreak = sb.ToString();
+					if (delimbreak.Length > 0) {
+						MimeMessage msg = new MimeMessage();
+						Exception exc = null;
+						string filename = null;
+						byte[] data = null;
+						try {
+							filename = string.Format(filenameFormat, messageNumber);
+							msg.Filename = filename;
+							msg.Parse(delimbreak, encoding);
+							AddToReport(msg);
+							data = encoding.GetBytes(delimbreak);
+						}
+						catch (Exception exc2) {
+							exc = exc2;
+						}
+						string filename2 = filename;
+						byte[] data2 = data;
+						ProcessParse(filename2, data2, ref msg, ref exc, out isAbort);
+						msg = null;
+						messageNumber++;
 					}
-					else {
-						sb.Append(delims);
-						// Lines are rejoined with CRLF whatever line ending the file used, so each
-						// message text ends with "\r\n".
-						sb.Append("\r\n");
-					}
-					currentLine = reader.ReadLine();
-					delims = currentLine;
-				} while (currentLine != null);
-			}
-			// The last message has no closing delimiter and is flushed here, unless a listener
-			// cancelled.
-			if (!isAbort) {
-				delimbreak = sb.ToString();
-				if (delimbreak.Length > 0) {
-					MimeMessage msg = new MimeMessage();
-					Exception exc = null;
-					string filename = null;
-					byte[] data = null;
-					try {
-						filename = string.Format(filenameFormat, messageNumber);
-						msg.Filename = filename;
-						msg.Parse(delimbreak, encoding);
-						AddToReport(msg);
-						data = encoding.GetBytes(delimbreak);
-					}
-					catch (Exception exc2) {
-						exc = exc2;
-					}
-					string filename2 = filename;
-					byte[] data2 = data;
-					ProcessParse(filename2, data2, ref msg, ref exc, out isAbort);
-					msg = null;
-					messageNumber++;
 				}
 			}
-			// The reader is closed only on normal completion; an exception rethrown by
-			// ProcessParse leaves it open.
-			reader.Close();
+			finally {
+				// Closed also when ProcessParse rethrows a processing error.
+				reader.Close();
+			}
 			reader = null;
 		}
 		/// <summary>
@@ -366,35 +369,74 @@ namespace aspNetMime {
 				Directory.CreateDirectory(outputDirectory);
 			}
 			var reader = new StreamReader(mailboxPath, encoding);
-			int messageNumber = 0;
-			string filenameFormat = Path.GetFileNameWithoutExtension(mailboxPath);
-			filenameFormat += "_{0}.eml";
-			string delimbreak;
-			var sb = new StringBuilder();
-			bool isAbort = false;
-			string delims = reader.ReadLine();
-			while (delims != null && delims.Length == 0) {
-				delims = reader.ReadLine();
-			}
-			if (delims != null) {
-				if (DetectMBXDelimiter) {
-					DetectMBXRegexDelimiter(delims);
+			try {
+				int messageNumber = 0;
+				string filenameFormat = Path.GetFileNameWithoutExtension(mailboxPath);
+				filenameFormat += "_{0}.eml";
+				string delimbreak;
+				var sb = new StringBuilder();
+				bool isAbort = false;
+				string delims = reader.ReadLine();
+				while (delims != null && delims.Length == 0) {
+					delims = reader.ReadLine();
 				}
-				string delimbreaker = MBXDelimiter.ToLower();
-				Regex mbxDelimiter = MBXRegexDelimiter;
-				string currentLine;
-				string filename;
-				byte[] data;
-				Exception exc;
-				do {
-					string delim = delims.ToLower(CultureInfo.CurrentCulture);
-					if (IsMBXDelimiter(delim, mbxDelimiter, delimbreaker)) {
+				if (delims != null) {
+					if (DetectMBXDelimiter) {
+						DetectMBXRegexDelimiter(delims);
+					}
+					string delimbreaker = MBXDelimiter.ToLower();
+					Regex mbxDelimiter = MBXRegexDelimiter;
+					string currentLine;
+					string filename;
+					byte[] data;
+					Exception exc;
+					do {
+						string delim = delims.ToLower(CultureInfo.CurrentCulture);
+						if (IsMBXDelimiter(delim, mbxDelimiter, delimbreaker)) {
+							delimbreak = sb.ToString();
+							if (delimbreak.Length > 0) {
+								exc = null;
+								filename = null;
+								data = null;
+								var msg = new MimeMessage();
+								StreamWriter writer;
+								try {
+									filename = string.Format(filenameFormat, messageNumber);
+									msg.Filename = filename;
+									msg.Parse(delimbreak, encoding);
+									writer = new StreamWriter(Path.Combine(outputDirectory, filename), false, encoding);
+									writer.Write(delimbreak);
+									writer.Flush();
+									writer.Close();
+								}
+								catch (Exception exc2) {
+									exc = exc2;
+								}							
+								// Data is never filled in this method, so listeners always receive
+								// null data here.
+								ProcessParse(filename, data, ref msg, ref exc, out isAbort);
+								msg = null;
+								if (isAbort) {
+									break;
+								}
+								messageNumber++;
+							}
+							sb = new StringBuilder();
+						}
+						else {
+							sb.Append(delims);
+							sb.Append("\r\n");
+						}
+						currentLine = reader.ReadLine();
+						delims = currentLine;
+					} while (currentLine != null);
+					if (!isAbort) {
 						delimbreak = sb.ToString();
 						if (delimbreak.Length > 0) {
+							var msg = new MimeMessage();
 							exc = null;
 							filename = null;
 							data = null;
-							var msg = new MimeMessage();
 							StreamWriter writer;
 							try {
 								filename = string.Format(filenameFormat, messageNumber);
@@ -407,54 +449,20 @@ namespace aspNetMime {
 							}
 							catch (Exception exc2) {
 								exc = exc2;
-							}							
-							// Data is never filled in this method, so listeners always receive
-							// null data here.
-							ProcessParse(filename, data, ref msg, ref exc, out isAbort);
-							msg = null;
-							if (isAbort) {
-								break;
 							}
+							string filename2 = filename;
+							byte[] data2 = data;
+							ProcessParse(filename2, data2, ref msg, ref exc, out isAbort);
+							msg = null;
 							messageNumber++;
 						}
-						sb = new StringBuilder();
-					}
-					else {
-						sb.Append(delims);
-						sb.Append("\r\n");
-					}
-					currentLine = reader.ReadLine();
-					delims = currentLine;
-				} while (currentLine != null);
-				if (!isAbort) {
-					delimbreak = sb.ToString();
-					if (delimbreak.Length > 0) {
-						var msg = new MimeMessage();
-						exc = null;
-						filename = null;
-						data = null;
-						StreamWriter writer;
-						try {
-							filename = string.Format(filenameFormat, messageNumber);
-							msg.Filename = filename;
-							msg.Parse(delimbreak, encoding);
-							writer = new StreamWriter(Path.Combine(outputDirectory, filename), false, encoding);
-							writer.Write(delimbreak);
-							writer.Flush();
-							writer.Close();
-						}
-						catch (Exception exc2) {
-							exc = exc2;
-						}
-						string filename2 = filename;
-						byte[] data2 = data;
-						ProcessParse(filename2, data2, ref msg, ref exc, out isAbort);
-						msg = null;
-						messageNumber++;
 					}
 				}
 			}
-			reader.Close();
+			finally {
+				// Closed also when ProcessParse rethrows a processing error.
+				reader.Close();
+			}
 			reader = null;
 		}
 		private bool IsMBXDelimiter(string line, Regex delimRegex, string delimString) {
