@@ -129,13 +129,12 @@ namespace aspNetMime.Tests
 
 		/// <summary>
 		/// Like a form on its own thread: Invoke runs the delegate while the caller waits, and
-		/// BeginInvoke only queues it.
+		/// BeginInvoke returns before the delegate has run (here it never runs).
 		/// </summary>
 		internal class FormThread : ISynchronizeInvoke
 		{
-			public readonly List<Delegate> Queued = new List<Delegate>();
 			public bool InvokeRequired { get { return true; } }
-			public IAsyncResult BeginInvoke(Delegate method, object[] args) { Queued.Add(method); return null; }
+			public IAsyncResult BeginInvoke(Delegate method, object[] args) { return null; }
 			public object EndInvoke(IAsyncResult result) { return null; }
 			public object Invoke(Delegate method, object[] args) { return method.DynamicInvoke(args); }
 		}
