@@ -156,13 +156,13 @@ namespace aspNetPOP3Internal
          if(cbSize >= bl)
          {
             System.Buffer.BlockCopy(array, ibStart, this._block, i, bl);
-            this.MD5Transform(this._buffer, this._block, 0);
+            this.MD4Transform(this._buffer, this._block, 0);
             index = bl;
 
             // Loops while a full 64-byte block remains; a shorter tail is left for the copy below.
             while((index + 63) < cbSize)
             {
-               this.MD5Transform(this._buffer, array, ibStart + index);
+               this.MD4Transform(this._buffer, array, ibStart + index);
                index += 64;
             }
             // After a transform the pending block is empty, so the tail goes to its start.
@@ -296,7 +296,7 @@ namespace aspNetPOP3Internal
       /// <summary>
       /// Processes one 64-byte block at offset and adds the result into state in place.
       /// </summary>
-      private void MD5Transform(uint[] state, byte[] block, int offset)
+      private void MD4Transform(uint[] state, byte[] block, int offset)
       {
          uint      a = state[0];
          uint      b = state[1];

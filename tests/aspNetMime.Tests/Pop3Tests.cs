@@ -17,8 +17,8 @@ namespace aspNetMime.Tests
 				78, 84, 76, 77, 83, 83, 80, 0, 1, 0, 0, 0, 3, 178, 0, 0,
 				3, 0, 3, 0, 35, 0, 0, 0, 3, 0, 3, 0, 32, 0, 0, 0,
 				66, 79, 66, 76, 65, 66 };
-			Assert.Equal(expected, message.GetBytes2());
-			Assert.Equal(34, new NtlmAuthenticateMessage().GetBytes2().Length);
+			Assert.Equal(expected, message.GetBytes());
+			Assert.Equal(34, new NtlmAuthenticateMessage().GetBytes().Length);
 		}
 
 		[Fact]
