@@ -292,12 +292,12 @@ namespace aspNetMime
             // decoded and scanned for addresses, and no parameters are split from it.
             if (find < 0 || headerNameLower == aspNetMimeInternal.HeaderKeys.Key15 || headerNameLower == aspNetMimeInternal.HeaderKeys.Key16 || headerNameLower == aspNetMimeInternal.HeaderKeys.Key2 || headerNameLower == aspNetMimeInternal.HeaderKeys.Key1 || headerNameLower == aspNetMimeInternal.HeaderKeys.Key13 || headerNameLower == aspNetMimeInternal.HeaderKeys.Key14 || headerNameLower == aspNetMimeInternal.HeaderKeys.Key19 || headerNameLower == aspNetMimeInternal.HeaderKeys.Key20)
             {
-                string HeaderValue2 = completeHeader.Substring(semicolon + 1, completeHeader.Length - (semicolon + 1)).Trim();
+                string valueText = completeHeader.Substring(semicolon + 1, completeHeader.Length - (semicolon + 1)).Trim();
                 // The out arguments overwrite the stored encoding, charset and fold character with
                 // what the decoder found. When nothing is encoded they are reset to None, null and
                 // tab.
-                this.headerValue = Header.DecodeValue(HeaderValue2, out this.headerEncoding, out this.charSet, out this.newlineChar);
-                this.SetAddresses(HeaderValue2);
+                this.headerValue = Header.DecodeValue(valueText, out this.headerEncoding, out this.charSet, out this.newlineChar);
+                this.SetAddresses(valueText);
                 return;
             }
             // The value is the trimmed text between the name separator and the first parameter
@@ -346,8 +346,8 @@ namespace aspNetMime
                 while ((line = symReader.ReadLine()) != null)
                 {
                     line = line.Trim();
-                    string symLeft = string.Empty;
-                    string symTemp = string.Empty;
+                    string segmentValue = string.Empty;
+                    string segmentName = string.Empty;
                     int symIndex = line.IndexOf(StringDecoder.Decode("ᒦ"));
                     // A line with no assignment, or one that starts with it, is copied through
                     // with a separator in front.
@@ -357,12 +357,12 @@ namespace aspNetMime
                     }
                     else
                     {
-                        symTemp = line.Substring(0, symIndex);
-                        int symFind2 = symTemp.IndexOf(StringDecoder.Decode("ᒓ") + symCount.ToString());
-                        if (symFind2 > 0)
+                        segmentName = line.Substring(0, symIndex);
+                        int markerIndex = segmentName.IndexOf(StringDecoder.Decode("ᒓ") + symCount.ToString());
+                        if (markerIndex > 0)
                         {
                             symCount++;
-                            symTemp = symTemp.Substring(0, symFind2);
+                            segmentName = segmentName.Substring(0, markerIndex);
                         }
                         else
                         {
@@ -370,20 +370,20 @@ namespace aspNetMime
                         }
                         if (symIndex < line.Length - 1)
                         {
-                            symLeft = line.Substring(symIndex + 1);
+                            segmentValue = line.Substring(symIndex + 1);
                         }
-                        symLeft = symLeft.Trim();
-                        if (symLeft.EndsWith(StringDecoder.Decode("ᒤ")))
+                        segmentValue = segmentValue.Trim();
+                        if (segmentValue.EndsWith(StringDecoder.Decode("ᒤ")))
                         {
-                            symLeft = symLeft.Substring(0, symLeft.Length - 1);
+                            segmentValue = segmentValue.Substring(0, segmentValue.Length - 1);
                         }
-                        if (symLeft.StartsWith(StringDecoder.Decode("ᒋ")))
+                        if (segmentValue.StartsWith(StringDecoder.Decode("ᒋ")))
                         {
-                            symLeft = symLeft.Substring(1, symLeft.Length - 1);
+                            segmentValue = segmentValue.Substring(1, segmentValue.Length - 1);
                         }
-                        if (symLeft.EndsWith(StringDecoder.Decode("ᒋ")))
+                        if (segmentValue.EndsWith(StringDecoder.Decode("ᒋ")))
                         {
-                            symLeft = symLeft.Substring(0, symLeft.Length - 1);
+                            segmentValue = segmentValue.Substring(0, segmentValue.Length - 1);
                         }
                         // The first two segments, at counts 1 and 0, are written as name and
                         // value. From the third segment on, only the value is appended. For
@@ -391,11 +391,11 @@ namespace aspNetMime
                         // the values of segments 1 and 2 joined without a separator.
                         if (symCount < 2)
                         {
-                            symBuilder.AppendFormat(StringDecoder.Decode("ᒤᑶᑳᓤᒙᓦᒦᓤᒚᓦ"), symTemp, symLeft);
+                            symBuilder.AppendFormat(StringDecoder.Decode("ᒤᑶᑳᓤᒙᓦᒦᓤᒚᓦ"), segmentName, segmentValue);
                         }
                         else
                         {
-                            symBuilder.Append(symLeft);
+                            symBuilder.Append(segmentValue);
                         }
                     }
                 }
@@ -490,11 +490,11 @@ namespace aspNetMime
             }
             else
             {
-                string paramers = this.FormatParameters();
+                string parameterText = this.FormatParameters();
                 // The header is left out only when both the value and the parameters are empty.
                 if (this.headerValue == null || this.headerValue.Length == 0)
                 {
-                    if (paramers == null || paramers.Length == 0)
+                    if (parameterText == null || parameterText.Length == 0)
                     {
                         return string.Empty;
                     }
@@ -509,9 +509,9 @@ namespace aspNetMime
                 else
                 {
                     stringBuilder.Append(this.headerValue);
-                    if (paramers != null && paramers.Length > 0)
+                    if (parameterText != null && parameterText.Length > 0)
                     {
-                        stringBuilder.Append(paramers);
+                        stringBuilder.Append(parameterText);
                     }
                 }
             }
@@ -595,8 +595,7 @@ namespace aspNetMime
         public static string DeocodeHeaderValue(string headerValue, out MimeEncoding encoding, out string charset)
         {
             char c;
-            string ret = Header.DecodeValue(headerValue, out encoding, out charset, out c);
-            return ret;
+            return Header.DecodeValue(headerValue, out encoding, out charset, out c);
         }
 
         /// <summary>
@@ -610,8 +609,7 @@ namespace aspNetMime
             {
                 return string.Empty;
             }
-            string Default = Header.DeocodeHeaderValue(header.Value);
-            return header.Name + StringDecoder.Decode("ᒣᒉ") + Default;
+            return header.Name + StringDecoder.Decode("ᒣᒉ") + Header.DeocodeHeaderValue(header.Value);
         }
 
         /// <summary>
@@ -835,16 +833,16 @@ namespace aspNetMime
             encoding = MimeEncoding.None;
             if (headerValue == null) { return string.Empty; }
 
-            string vvv = Header.UnfoldLines(headerValue, out newlinechar);
+            string unfolded = Header.UnfoldLines(headerValue, out newlinechar);
             // check if header contains encoded value
-            if (Header.IsEncodedHeader(vvv))
+            if (Header.IsEncodedHeader(unfolded))
             {
                 // Matches of utf8JoinRegex are removed before the encoded words are matched.
-                vvv = Header.JoinUtf8Words(vvv);
-                MatchCollection MatchCol = Header.encodedWordRegex.Matches(vvv);
-                if (MatchCol != null && MatchCol.Count > 0)
+                unfolded = Header.JoinUtf8Words(unfolded);
+                MatchCollection matches = Header.encodedWordRegex.Matches(unfolded);
+                if (matches != null && matches.Count > 0)
                 {
-                    foreach (Match match in MatchCol)
+                    foreach (Match match in matches)
                     {
                         string decodedStrValue = string.Empty;
                         // When several encoded words are present, charset and encoding keep the
@@ -874,32 +872,32 @@ namespace aspNetMime
                             string val = match.Groups[0].Value;
                             // Replace changes every identical occurrence of the matched word at
                             // once, so repeated identical words are decoded together.
-                            vvv = vvv.Replace(val, decodedStrValue);
+                            unfolded = unfolded.Replace(val, decodedStrValue);
                         }
                     }
                 }
             }
-            return vvv;
+            return unfolded;
         }
 
-        private static string EncodeValue(string b, string e, MimeEncoding @as, char by)
+        private static string EncodeValue(string value, string charSet, MimeEncoding encoding, char foldChar)
         {
-            return AddressSplitter.EncodeHeaderValue(b, e, @as, by);
+            return AddressSplitter.EncodeHeaderValue(value, charSet, encoding, foldChar);
         }
-        private static string DecodeQuotedPrintable(string b, string e)
+        private static string DecodeQuotedPrintable(string value, string charset)
         {
-            if (b == null) { return null; }
+            if (value == null) { return null; }
             // One character is swapped for another before quoted-printable decoding.
-            b = b.Replace(StringDecoder.Decode("ᓈ"), StringDecoder.Decode("ᒉ"));
-            return Utility.DecodeQP(b, e, true);
+            value = value.Replace(StringDecoder.Decode("ᓈ"), StringDecoder.Decode("ᒉ"));
+            return Utility.DecodeQP(value, charset, true);
         }
 
-        private static string UnfoldLines(string b, out char e)
+        private static string UnfoldLines(string value, out char foldChar)
         {
-            e = '\t';
-            if (b == null) { return string.Empty; }
-            string[] lines = AddressSplitter.SplitLines(b);
-            StringBuilder Sb = new StringBuilder();
+            foldChar = '\t';
+            if (value == null) { return string.Empty; }
+            string[] lines = AddressSplitter.SplitLines(value);
+            StringBuilder sb = new StringBuilder();
             for (int i = 0; i < lines.Length; i++)
             {
                 string line = lines[i];
@@ -912,7 +910,7 @@ namespace aspNetMime
                         char first = line[0];
                         if (first == '\t' || first == ' ')
                         {
-                            e = first;
+                            foldChar = first;
                             // A tab prefix is removed and a space prefix is kept, so text joined
                             // across a space fold stays separated. The out value reports the last
                             // fold character seen, and stays tab if there were no folds.
@@ -922,23 +920,22 @@ namespace aspNetMime
                             }
                         }
                     }
-                    Sb.Append(line);
+                    sb.Append(line);
                 }
             }
-            return Sb.ToString();
+            return sb.ToString();
         }
 
-        private static string JoinUtf8Words(string b)
+        private static string JoinUtf8Words(string value)
         {
-            if (b == null) { return string.Empty; }
-            if (b.Trim().Length == 0) { return b; }
-            string pStr = Header.utf8JoinRegex.Replace(b, string.Empty);
-            return pStr;
+            if (value == null) { return string.Empty; }
+            if (value.Trim().Length == 0) { return value; }
+            return Header.utf8JoinRegex.Replace(value, string.Empty);
         }
 
         private string FormatParameters()
         {
-            string paramers = null;
+            string parameterText = null;
             if (this.parameters.Count > 0)
             {
                 System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
@@ -946,9 +943,9 @@ namespace aspNetMime
                 {
                     stringBuilder.Append(StringDecoder.Decode("ᒤᑶᑳᑲ") + this.parameters.Keys[i] + StringDecoder.Decode("ᒦᒋ") + this.parameters[i] + StringDecoder.Decode("ᒋ"));
                 }
-                paramers = stringBuilder.ToString();
+                parameterText = stringBuilder.ToString();
             }
-            return paramers;
+            return parameterText;
         }
 
         internal void ParseAddresses()
@@ -958,21 +955,21 @@ namespace aspNetMime
             // Pieces that throw while being turned into an Address are skipped without a message.
             // The collection can therefore hold fewer items than its starting capacity.
             this.addresses = new AddressCollection(addresses.Length);
-            Address Address;
+            Address address;
             foreach (string completeAddress in addresses)
             {
-                Address = null;
+                address = null;
                 try
                 {
-                    Address = new Address(completeAddress);
-                    this.addresses.Add(Address);
+                    address = new Address(completeAddress);
+                    this.addresses.Add(address);
                 }
                 catch
                 {
                 }
             }
         }
-        private void SetAddresses(string b)
+        private void SetAddresses(string value)
         {
             if (this.headerName != null)
             {
@@ -994,7 +991,7 @@ namespace aspNetMime
                 // there.
                 if (this.headerValue != null)
                 {
-                    this.addresses = AddressCollection.Parse(b);
+                    this.addresses = AddressCollection.Parse(value);
                     return;
                 }
             }
@@ -1003,40 +1000,40 @@ namespace aspNetMime
         /// <summary>
         /// Returns param collection.
         /// </summary>
-        /// <param name="b"></param>
+        /// <param name="value"></param>
         /// <returns></returns>
-        private string[] SplitParameters(string b)
+        private string[] SplitParameters(string value)
         {
-            string[] ToReturn = new string[] { };
-            if (b == null || b.Length == 0) return ToReturn;
-            StringCollection Params = new StringCollection();
+            string[] result = new string[] { };
+            if (value == null || value.Length == 0) return result;
+            StringCollection pieces = new StringCollection();
             StringBuilder buffer = new StringBuilder();
-            // str is true while inside double quotes. The quote characters themselves are not
+            // inQuotes is true while inside double quotes. The quote characters themselves are not
             // copied.
-            bool str = false;
-            for (int i = 0; i < b.Length; i++)
+            bool inQuotes = false;
+            for (int i = 0; i < value.Length; i++)
             {
-                char ch = b[i];
+                char ch = value[i];
                 switch (ch)
                 {
                     case '"':
-                        str = !str;
+                        inQuotes = !inQuotes;
                         break;
                     // CR, LF and tab are dropped outside quotes and kept inside them.
                     case '\r':
                     case '\n':
                     case '\t':
-                        if (str) { buffer.Append(ch); }
+                        if (inQuotes) { buffer.Append(ch); }
                         break;
                     // A semicolon ends a parameter only outside quotes, and empty pieces are not
                     // added. For example, a="x;y"; b=1 splits into a=x;y and " b=1", and the
                     // leading space is trimmed by the caller.
                     case ';':
-                        if (str) { buffer.Append(ch); }
+                        if (inQuotes) { buffer.Append(ch); }
                         else
                         {
-                            string parm = buffer.ToString();
-                            if (parm.Length > 0) { Params.Add(parm); }
+                            string piece = buffer.ToString();
+                            if (piece.Length > 0) { pieces.Add(piece); }
                             buffer = new StringBuilder();
                         }
                         break;
@@ -1048,13 +1045,13 @@ namespace aspNetMime
                 }
             }
             string lastParam = buffer.ToString();
-            if (lastParam.Length > 0) { Params.Add(buffer.ToString()); }
-            if (Params.Count > 0)
+            if (lastParam.Length > 0) { pieces.Add(lastParam); }
+            if (pieces.Count > 0)
             {
-                ToReturn = new string[Convert.ToUInt32(Params.Count)];
-                Params.CopyTo(ToReturn, 0);
+                result = new string[pieces.Count];
+                pieces.CopyTo(result, 0);
             }
-            return ToReturn;
+            return result;
         }
 
         /// <summary>
