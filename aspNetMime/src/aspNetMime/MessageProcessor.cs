@@ -193,7 +193,7 @@ namespace aspNetMime {
 			for (int i = 0; i < files.Length; i++) {
 				// Reset per file so an error from an earlier file is never reported against this
 				// one.
-				var ex = null as Exception;
+				Exception ex = null;
 				string filename = files[i];
 				byte[] data = null;
 				var message = new MimeMessage();
@@ -207,15 +207,15 @@ namespace aspNetMime {
 					ex = exc;
 				}
 				//Setup event
-				bool b;
+				bool cancel;
 				// The listener always gets the filename; message and data may be partly filled or
 				// null when reading or parsing failed. Returning on cancel skips the remaining
 				// files.
-				ProcessParse(filename, data, ref message, ref ex, out b);
+				ProcessParse(filename, data, ref message, ref ex, out cancel);
 				// Drop the reference so each message can be collected before the next file is
 				// read.
 				message = null;
-				if (b) {
+				if (cancel) {
 					return;
 				}
 			}
@@ -247,35 +247,35 @@ namespace aspNetMime {
 				int messageNumber = 0;
 				string filenameFormat = Path.GetFileNameWithoutExtension(mailboxPath);
 				filenameFormat += "_{0}.eml";
-				string delimbreak = null;
+				string messageText = null;
 				var sb = new StringBuilder();
 				bool isAbort = false;
 				// Leading blank lines are skipped, so the first non-empty line decides delimiter
 				// detection.
-				string delims = reader.ReadLine();
-				while (delims != null && delims.Length == 0) {
-					delims = reader.ReadLine();
+				string line = reader.ReadLine();
+				while (line != null && line.Length == 0) {
+					line = reader.ReadLine();
 				}
-				if (delims != null) {
+				if (line != null) {
 					if (DetectMBXDelimiter) {
 						// Detection runs once, on the first non-empty line, and may replace
 						// MBXDelimiter or MBXRegexDelimiter for this and later calls.
-						DetectMBXRegexDelimiter(delims);
+						DetectMBXRegexDelimiter(line);
 					}
 					// The plain delimiter is compared in lower case, because every line is lowered
 					// before matching.
-					string delimbreaker = MBXDelimiter.ToLower();
+					string lowerDelimiter = MBXDelimiter.ToLower();
 					Regex mbxDelimiter = MBXRegexDelimiter;
 					string currentLine;
 					do {
-						string delim = delims.ToLower(CultureInfo.CurrentCulture);
+						string lowerLine = line.ToLower(CultureInfo.CurrentCulture);
 						// A delimiter line ends the message gathered so far and is not itself part of
 						// any message.
-						if (IsMBXDelimiter(delim, mbxDelimiter, delimbreaker)) {
-							delimbreak = sb.ToString();
+						if (IsMBXDelimiter(lowerLine, mbxDelimiter, lowerDelimiter)) {
+							messageText = sb.ToString();
 							// A delimiter at the very start of the file, or two in a row, gives an
 							// empty buffer and produces no message or event.
-							if (delimbreak.Length > 0) {
+							if (messageText.Length > 0) {
 								Exception exc = null;
 								MimeMessage msg = new MimeMessage();
 								string filename = null;
@@ -285,11 +285,11 @@ namespace aspNetMime {
 									// "inbox.mbx" the first is "inbox_0.eml".
 									filename = string.Format(filenameFormat, messageNumber);
 									msg.Filename = filename;
-									msg.Parse(delimbreak, encoding);
+									msg.Parse(messageText, encoding);
 									AddToReport(msg);
 									// Data is set only after a successful load and report add, so it
 									// is null for a message that failed.
-									data = encoding.GetBytes(delimbreak);
+									data = encoding.GetBytes(messageText);
 								}
 								catch (Exception exc2) {
 									exc = exc2;
@@ -304,20 +304,20 @@ namespace aspNetMime {
 							sb = new StringBuilder();
 						}
 						else {
-							sb.Append(delims);
+							sb.Append(line);
 							// Lines are rejoined with CRLF whatever line ending the file used, so each
 							// message text ends with "\r\n".
 							sb.Append("\r\n");
 						}
 						currentLine = reader.ReadLine();
-						delims = currentLine;
+						line = currentLine;
 					} while (currentLine != null);
 				}
 				// The last message has no closing delimiter and is flushed here, unless a listener
 				// cancelled.
 				if (!isAbort) {
-					delimbreak = sb.ToString();
-					if (delimbreak.Length > 0) {
+					messageText = sb.ToString();
+					if (messageText.Length > 0) {
 						MimeMessage msg = new MimeMessage();
 						Exception exc = null;
 						string filename = null;
@@ -325,16 +325,14 @@ namespace aspNetMime {
 						try {
 							filename = string.Format(filenameFormat, messageNumber);
 							msg.Filename = filename;
-							msg.Parse(delimbreak, encoding);
+							msg.Parse(messageText, encoding);
 							AddToReport(msg);
-							data = encoding.GetBytes(delimbreak);
+							data = encoding.GetBytes(messageText);
 						}
 						catch (Exception exc2) {
 							exc = exc2;
 						}
-						string filename2 = filename;
-						byte[] data2 = data;
-						ProcessParse(filename2, data2, ref msg, ref exc, out isAbort);
+						ProcessParse(filename, data, ref msg, ref exc, out isAbort);
 						msg = null;
 						messageNumber++;
 					}
@@ -373,28 +371,28 @@ namespace aspNetMime {
 				int messageNumber = 0;
 				string filenameFormat = Path.GetFileNameWithoutExtension(mailboxPath);
 				filenameFormat += "_{0}.eml";
-				string delimbreak;
+				string messageText;
 				var sb = new StringBuilder();
 				bool isAbort = false;
-				string delims = reader.ReadLine();
-				while (delims != null && delims.Length == 0) {
-					delims = reader.ReadLine();
+				string line = reader.ReadLine();
+				while (line != null && line.Length == 0) {
+					line = reader.ReadLine();
 				}
-				if (delims != null) {
+				if (line != null) {
 					if (DetectMBXDelimiter) {
-						DetectMBXRegexDelimiter(delims);
+						DetectMBXRegexDelimiter(line);
 					}
-					string delimbreaker = MBXDelimiter.ToLower();
+					string lowerDelimiter = MBXDelimiter.ToLower();
 					Regex mbxDelimiter = MBXRegexDelimiter;
 					string currentLine;
 					string filename;
 					byte[] data;
 					Exception exc;
 					do {
-						string delim = delims.ToLower(CultureInfo.CurrentCulture);
-						if (IsMBXDelimiter(delim, mbxDelimiter, delimbreaker)) {
-							delimbreak = sb.ToString();
-							if (delimbreak.Length > 0) {
+						string lowerLine = line.ToLower(CultureInfo.CurrentCulture);
+						if (IsMBXDelimiter(lowerLine, mbxDelimiter, lowerDelimiter)) {
+							messageText = sb.ToString();
+							if (messageText.Length > 0) {
 								exc = null;
 								filename = null;
 								data = null;
@@ -403,9 +401,9 @@ namespace aspNetMime {
 								try {
 									filename = string.Format(filenameFormat, messageNumber);
 									msg.Filename = filename;
-									msg.Parse(delimbreak, encoding);
+									msg.Parse(messageText, encoding);
 									writer = new StreamWriter(Path.Combine(outputDirectory, filename), false, encoding);
-									writer.Write(delimbreak);
+									writer.Write(messageText);
 									writer.Flush();
 									writer.Close();
 								}
@@ -424,15 +422,15 @@ namespace aspNetMime {
 							sb = new StringBuilder();
 						}
 						else {
-							sb.Append(delims);
+							sb.Append(line);
 							sb.Append("\r\n");
 						}
 						currentLine = reader.ReadLine();
-						delims = currentLine;
+						line = currentLine;
 					} while (currentLine != null);
 					if (!isAbort) {
-						delimbreak = sb.ToString();
-						if (delimbreak.Length > 0) {
+						messageText = sb.ToString();
+						if (messageText.Length > 0) {
 							var msg = new MimeMessage();
 							exc = null;
 							filename = null;
@@ -441,18 +439,16 @@ namespace aspNetMime {
 							try {
 								filename = string.Format(filenameFormat, messageNumber);
 								msg.Filename = filename;
-								msg.Parse(delimbreak, encoding);
+								msg.Parse(messageText, encoding);
 								writer = new StreamWriter(Path.Combine(outputDirectory, filename), false, encoding);
-								writer.Write(delimbreak);
+								writer.Write(messageText);
 								writer.Flush();
 								writer.Close();
 							}
 							catch (Exception exc2) {
 								exc = exc2;
 							}
-							string filename2 = filename;
-							byte[] data2 = data;
-							ProcessParse(filename2, data2, ref msg, ref exc, out isAbort);
+							ProcessParse(filename, data, ref msg, ref exc, out isAbort);
 							msg = null;
 							messageNumber++;
 						}
@@ -485,16 +481,16 @@ namespace aspNetMime {
 			if (!DetectMBXDelimiter) {
 				return;
 			}
-			string xline = line.ToLower(CultureInfo.CurrentCulture);
+			string lowerLine = line.ToLower(CultureInfo.CurrentCulture);
 			Regex mbxDelimiter = MBXRegexDelimiter;
 			// An existing regex that already matches the first line is kept unchanged.
-			if (mbxDelimiter == null || !mbxDelimiter.IsMatch(xline)) {
+			if (mbxDelimiter == null || !mbxDelimiter.IsMatch(lowerLine)) {
 				// The line is lowered, so these literals are compared in lower case.
-				if (xline.StartsWith("mailer-daemon")) {
+				if (lowerLine.StartsWith("mailer-daemon")) {
 					_mBXDelimiter = "From ";
 					_mBXRegexDelimiter = null;
 				}
-				else if (xline.StartsWith("from mailer-daemon")) {
+				else if (lowerLine.StartsWith("from mailer-daemon")) {
 					_mBXDelimiter = "From MAILER-DAEMON";
 					_mBXRegexDelimiter = null;
 				}
@@ -503,10 +499,10 @@ namespace aspNetMime {
 					// The built-in mail server pattern is used only when it matches the first
 					// line; otherwise a line starting with "from" falls back to the plain "From"
 					// prefix.
-					if (mailserver.IsMatch(xline)) {
+					if (mailserver.IsMatch(lowerLine)) {
 						this.MBXRegexDelimiter = mailserver;
 					}
-					else if (xline.StartsWith("from")) {
+					else if (lowerLine.StartsWith("from")) {
 						// The trailing space keeps "From:" headers and text such as "fromage" from
 						// matching.
 						MBXDelimiter = "From ";
@@ -536,26 +532,26 @@ namespace aspNetMime {
 			}
 		}
 		/// <summary>
-		/// Sets ac from the listener's Cancel. A cancel returns at once and never rethrows;
+		/// Sets cancel from the listener's Cancel. A cancel returns at once and never rethrows;
 		/// otherwise the stored exception is rethrown unless a listener cleared ThrowException.
 		/// </summary>
-		private void ProcessParse(string filename, byte[] data, ref MimeMessage message, ref Exception ex, out bool ac) {
+		private void ProcessParse(string filename, byte[] data, ref MimeMessage message, ref Exception ex, out bool cancel) {
 			// With no listener every processing error is rethrown, which stops the whole run.
-			bool _throwE = true;
-			ac = false;
+			bool throwException = true;
+			cancel = false;
 			if (ParseMessage != null) {
 				ParseMessageEventArgs args = new ParseMessageEventArgs(filename, message);
 				args.Data = data;
 				args.ProcessingException = ex;
 				OnParseMessage(args);
-				_throwE = args.ThrowException;
-				ac = args.Cancel;
+				throwException = args.ThrowException;
+				cancel = args.Cancel;
 				if (args.Cancel) {
-					ac = true;
+					cancel = true;
 					return;
 				}
 			}
-			if (_throwE && ex != null) {
+			if (throwException && ex != null) {
 				// Rethrowing with throw ex resets the stack trace to this method.
 				throw ex;
 			}
