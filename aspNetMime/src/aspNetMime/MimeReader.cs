@@ -160,12 +160,12 @@ namespace aspNetMime
 				string boundary	= part.Headers[HeaderKeys.Key8].HeaderParameter(ValueKeys.Key1);
 				// push the boundary onto the collection
 				_boundaries.Insert(0,boundary);
-				string boundary2	= StringDecoder.Decode("ᒖᒖ") + boundary;
+				string delimiter	= StringDecoder.Decode("ᒖᒖ") + boundary;
 				string data		= _reader.ReadLine();
 				StringBuilder _builder = new StringBuilder(); 
 				while(data != null)
 				{
-					if(data.StartsWith(boundary2))
+					if(data.StartsWith(delimiter))
 					{						
 						break;
 					}
@@ -190,8 +190,7 @@ namespace aspNetMime
 					byte [] buffer		 = _reader.ToBoundary(boundaryData, out length);
 					
 					part.LoadData(buffer);
-					string ss = part.RawText = ExportPartToText(part,buffer);
-					ss = null;
+					part.RawText = ExportPartToText(part,buffer);
 
 					/**
 						Find if boundary is being used for this part
@@ -298,7 +297,7 @@ namespace aspNetMime
 				}
 			}
 
-			// for a última tentativa
+			// as a last resort
 			if(encoding == null)
 			{
 				encoding = System.Text.Encoding.Default;
@@ -319,12 +318,12 @@ namespace aspNetMime
 				string boundary		= part.Headers[HeaderKeys.Key8].HeaderParameter(ValueKeys.Key1);
 				// push the boundary onto the collection
 				_boundaries.Insert(0,boundary);
-				string boundary2	= StringDecoder.Decode("ᒖᒖ") + boundary;
+				string delimiter	= StringDecoder.Decode("ᒖᒖ") + boundary;
 				string data			= _reader.ReadLine();
 
-				string filnavn = System.IO.Path.GetFileNameWithoutExtension(attachmentName);
+				string baseName = System.IO.Path.GetFileNameWithoutExtension(attachmentName);
 
-				file = System.IO.Path.Combine(directory,filnavn + StringDecoder.Decode("ᒗᓝᓡᓝ"));
+				file = System.IO.Path.Combine(directory,baseName + StringDecoder.Decode("ᒗᓝᓡᓝ"));
 				// The writer opens with append set to false, so an existing file of the same name
 				// is overwritten by the preamble.
 				StreamWriter swriter = new StreamWriter(file,false,encoding);
@@ -334,7 +333,7 @@ namespace aspNetMime
 				{
 					while(data != null)
 					{
-						if(data.StartsWith(boundary2))
+						if(data.StartsWith(delimiter))
 						{						
 							break;
 						}
