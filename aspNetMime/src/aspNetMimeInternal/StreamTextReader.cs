@@ -191,7 +191,7 @@ namespace aspNetMimeInternal
 			}
 			// Created only when a line runs past the end of the current char buffer. Short lines
 			// avoid the extra copy.
-			StringBuilder scrapBpString = null;  // keep var if we need to read multiple buffer segments
+			StringBuilder lineBuilder = null;  // keep var if we need to read multiple buffer segments
 			do
 			{
 				int start = this.charIndex;
@@ -201,10 +201,10 @@ namespace aspNetMimeInternal
 					if (cc == '\r' || cc == '\n')
 					{
 						string line;
-						if (scrapBpString != null)
+						if (lineBuilder != null)
 						{
-							scrapBpString.Append(this.charBuffer, this.charIndex, start - this.charIndex);
-							line = scrapBpString.ToString();
+							lineBuilder.Append(this.charBuffer, this.charIndex, start - this.charIndex);
+							line = lineBuilder.ToString();
 						}
 						else
 						{
@@ -231,15 +231,15 @@ namespace aspNetMimeInternal
 				while (start < this.charBuffer.Length);
 				// start is reused here as the count of unconsumed chars left in the buffer.
 				start = this.charBuffer.Length - this.charIndex;
-				if (scrapBpString == null)
+				if (lineBuilder == null)
 				{
-					scrapBpString = new StringBuilder(start + 80);
+					lineBuilder = new StringBuilder(start + 80);
 				}
-				scrapBpString.Append(this.charBuffer, this.charIndex, start);
+				lineBuilder.Append(this.charBuffer, this.charIndex, start);
 			}
 			while (FillBuffer() > 0);
 			// End of input without a line terminator still returns the partial last line.
-			return scrapBpString.ToString();
+			return lineBuilder.ToString();
 		}
 
 		/// <summary>
@@ -313,23 +313,23 @@ namespace aspNetMimeInternal
 				// A tail of boundary length plus 2 bytes is kept between reads so a boundary split
 				// across two reads is still found. For a 40-byte boundary, the last 42 bytes carry
 				// over.
-				int numToSubDelimiter =    /* last 2 */   boundaryData.Length + 2;
+				int carryLength = boundaryData.Length + 2;
 				int readSize = this.baseBufferSize;
 				while (index == -1)
 				{
-					byte[] subReturnBytes = new byte[0];
+					byte[] tail = new byte[0];
 					int copyPos = 0;
-					if (numToSubDelimiter > remaining.Length)
+					if (carryLength > remaining.Length)
 					{
-						subReturnBytes = new byte[remaining.Length];
+						tail = new byte[remaining.Length];
 						copyPos = 0;
 					}
 					else
 					{
-						subReturnBytes = new byte[numToSubDelimiter];
-						copyPos = remaining.Length - numToSubDelimiter;
+						tail = new byte[carryLength];
+						copyPos = remaining.Length - carryLength;
 					}
-					Buffer.BlockCopy(remaining, copyPos, subReturnBytes, 0, subReturnBytes.Length);
+					Buffer.BlockCopy(remaining, copyPos, tail, 0, tail.Length);
 
 					// Only bytes in front of the carried tail go to the file. The tail may be the
 					// start of the boundary.
@@ -344,14 +344,14 @@ namespace aspNetMimeInternal
 					if (FillBuffer(readSize) == 0)
 					{
 						// Without a boundary the carried tail is the end of the part.
-						fileStream.Write(subReturnBytes, 0, subReturnBytes.Length);
+						fileStream.Write(tail, 0, tail.Length);
 						fileStream.Flush();
 						break;
 					}
 					byte[] readSequence = TakeBufferedBytes();
-					remaining = new byte[subReturnBytes.Length + readSequence.Length];
-					Buffer.BlockCopy(subReturnBytes, 0, remaining, 0, subReturnBytes.Length);
-					Buffer.BlockCopy(readSequence, 0, remaining, subReturnBytes.Length, readSequence.Length);
+					remaining = new byte[tail.Length + readSequence.Length];
+					Buffer.BlockCopy(tail, 0, remaining, 0, tail.Length);
+					Buffer.BlockCopy(readSequence, 0, remaining, tail.Length, readSequence.Length);
 					index = AddressSplitter.IndexOf(remaining, boundaryData, 0);
 					readSequence = null;
 					if (this.ForceGarbageCollection)
@@ -402,12 +402,12 @@ namespace aspNetMimeInternal
 			{
 				return returnBytes;
 			}
-			MemoryStream subReturnMemory = new MemoryStream();
+			MemoryStream collected = new MemoryStream();
 			byte[] remaining = TakeBufferedBytes();
-			subReturnMemory.Write(remaining, 0, remaining.Length);
+			collected.Write(remaining, 0, remaining.Length);
 			index = AddressSplitter.IndexOf(remaining, boundaryData, 0);
-			int numToSubDelimiter =    /* last 2 */   boundaryData.Length + 2;
-			int sublusSearcher = remaining.Length;
+			int carryLength = boundaryData.Length + 2;
+			int searchedLength = remaining.Length;
 			int readSize = this.baseBufferSize;
 			while (index == -1)
 			{
@@ -418,37 +418,37 @@ namespace aspNetMimeInternal
 					break;
 				}
 				remaining = TakeBufferedBytes();
-				subReturnMemory.Write(remaining, 0, remaining.Length);
+				collected.Write(remaining, 0, remaining.Length);
 				// The search restarts boundary length plus 2 bytes before the end of the previous
 				// data to catch a boundary straddling two reads. With 65535 bytes so far and a
 				// 40-byte boundary, it starts at 65493.
-				int srcLen = sublusSearcher - numToSubDelimiter;
-				if (srcLen < 0)
+				int searchStart = searchedLength - carryLength;
+				if (searchStart < 0)
 				{
-					srcLen = 0;
+					searchStart = 0;
 				}
-				index = AddressSplitter.IndexOf(subReturnMemory.ToArray(), boundaryData, srcLen);
-				sublusSearcher += remaining.Length;
+				index = AddressSplitter.IndexOf(collected.ToArray(), boundaryData, searchStart);
+				searchedLength += remaining.Length;
 			}
 			if (index == -1)
 			{
-				returnBytes = subReturnMemory.ToArray();
+				returnBytes = collected.ToArray();
 			}
 			else
 			{
-				byte[] foundMemoryTo = subReturnMemory.ToArray();
+				byte[] allBytes = collected.ToArray();
 				returnBytes = new byte[index];
-				Buffer.BlockCopy(foundMemoryTo, 0, returnBytes, 0, returnBytes.Length);
-				this.byteBuffer = new byte[foundMemoryTo.Length - index]; // keep the bytes from the boundary on
-				Buffer.BlockCopy(foundMemoryTo, index, this.byteBuffer, 0, this.byteBuffer.Length);
+				Buffer.BlockCopy(allBytes, 0, returnBytes, 0, returnBytes.Length);
+				this.byteBuffer = new byte[allBytes.Length - index]; // keep the bytes from the boundary on
+				Buffer.BlockCopy(allBytes, index, this.byteBuffer, 0, this.byteBuffer.Length);
 				this.bytesRead = this.byteBuffer.Length;
 				this.charIndex = 0;
 				this.charBuffer = new char[encoding.GetDecoder().GetCharCount(this.byteBuffer, 0, this.byteBuffer.Length)];
 				encoding.GetDecoder().GetChars(this.byteBuffer, 0, this.byteBuffer.Length, this.charBuffer, 0);
-				foundMemoryTo = null;
+				allBytes = null;
 			}
 			remaining = null;
-			subReturnMemory = null;
+			collected = null;
 			return returnBytes;
 		}
 
