@@ -11,7 +11,7 @@ namespace aspNetMime
 	/// </summary>
 	public class UUDecode
 	{
-		private static Regex r = new Regex(StringDecoder.Decode("ᓇᓋᓎᓐᓒᓗᓅᓜᒔᒑᒨᒥᓙᓎᓛᓖᓒᓜᓜᓒᓘᓗᓜᒧᓅᓍᒔᒒᓅᓜᒔᒑᒨᒥᓏᓒᓕᓎᓗᓊᓖᓎᒧᒗᒔᒨᒒᓅᓜᒓᒍ"), RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
+		private static Regex beginLineRegex = new Regex(StringDecoder.Decode("ᓇᓋᓎᓐᓒᓗᓅᓜᒔᒑᒨᒥᓙᓎᓛᓖᓒᓜᓜᓒᓘᓗᓜᒧᓅᓍᒔᒒᓅᓜᒔᒑᒨᒥᓏᓒᓕᓎᓗᓊᓖᓎᒧᒗᒔᒨᒒᓅᓜᒓᒍ"), RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
 
 		StringBuilder sb = new StringBuilder();
 		MimePartCollection mimeParts;
@@ -114,7 +114,7 @@ namespace aspNetMime
 
 			while ( line != null ) 
 			{
-				Match m = r.Match( line );
+				Match m = beginLineRegex.Match( line );
 
 				if ( m.Length > 0 ) 
 				{
@@ -160,35 +160,35 @@ namespace aspNetMime
 						int x = 1;
 						while ( a < lineLength && x < b.Length ) 
 						{
-							byte[] dum = new byte[ 4 ] { 32, 32, 32, 32 };
+							byte[] group = new byte[ 4 ] { 32, 32, 32, 32 };
 
-							dum[ 0 ] = b[ x ];
+							group[ 0 ] = b[ x ];
 
 							// A short final group leaves the missing slots holding a space, which
 							// decodes to zero.
 							if ( ( x + 1 ) < b.Length )
 							{
-								dum[ 1 ] = b[ x + 1 ];
+								group[ 1 ] = b[ x + 1 ];
 
 								if ( ( x + 2 ) < b.Length )
 								{
-									dum[ 2 ] = b[ x + 2 ];
+									group[ 2 ] = b[ x + 2 ];
 									
 									if ( ( x + 3 ) < b.Length )
 									{
-										dum[ 3 ] = b[ x + 3 ];
+										group[ 3 ] = b[ x + 3 ];
 									}
 								}
 							}
 
 							x += 4;
 
-							dum = DecodeChars( dum );
+							group = DecodeChars( group );
 
-							int b1 = dum[ 0 ];
-							int b2 = dum[ 1 ];
-							int b3 = dum[ 2 ];
-							int b4 = dum[ 3 ];
+							int b1 = group[ 0 ];
+							int b2 = group[ 1 ];
+							int b3 = group[ 2 ];
+							int b4 = group[ 3 ];
 
 							byte[] final = new byte[ 3 ];
 
