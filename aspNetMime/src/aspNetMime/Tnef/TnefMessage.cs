@@ -214,7 +214,7 @@ namespace aspNetMime.Tnef
 				mbHasParsedSignature = true;
 				if (ValidateSignature)
 				{
-					if (mnSignature != 0x0223E9F78 )
+					if (mnSignature != TnefUtility.PartFinder.TNEF_SIGNATURE)
 					{
 						throw new System.ArgumentOutOfRangeException(aspNetMimeInternal.StringDecoder.Decode("ᒼᓒᓐᓗᓊᓝᓞᓛᓎ"), aspNetMimeInternal.StringDecoder.Decode("ᒼᓒᓐᓗᓊᓝᓞᓛᓎᒉᓍᓘᓎᓜᒉᓗᓘᓝᒉᓖᓊᓝᓌᓑᒉᓊᒉᓟᓊᓕᓒᓍᒉᒽᒷᒮᒯᒉᓙᓊᓛᓝᒗ"));
 					}
@@ -243,10 +243,10 @@ namespace aspNetMime.Tnef
 					this.ReadSignature();
 				}
 				ArrayList arParts = new ArrayList();
-				TnefPart tnp;
-				while ((tnp = this.ReadPart()) != null)
+				TnefPart part;
+				while ((part = this.ReadPart()) != null)
 				{
-					arParts.Add(tnp);
+					arParts.Add(part);
 				}
 				return arParts;
 			}
@@ -512,7 +512,7 @@ namespace aspNetMime.Tnef
 
 			private byte[] GetRtfData()
 			{
-				byte[] compRtf = RETRIEVE_COMPRESSED_RTF_DATA();
+				byte[] compRtf = RetrieveCompressedRtfData();
 				if (compRtf == null) return null;
 
 				byte[] resultrtf = null;
@@ -621,7 +621,7 @@ namespace aspNetMime.Tnef
 				return resultrtf;
 			}
 
-			private byte[] RETRIEVE_COMPRESSED_RTF_DATA()
+			private byte[] RetrieveCompressedRtfData()
 			{
 				foreach (TnefPart part in this.Parts)
 				{

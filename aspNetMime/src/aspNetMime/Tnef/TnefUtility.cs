@@ -37,7 +37,7 @@ namespace aspNetMime.Tnef
 		internal static class PartFinder
 		{
 			private const uint MV_FLAG = 0x1000;
-			private const uint TNEF_SIGNATURE = 0x223E9F78;
+			internal const uint TNEF_SIGNATURE = 0x223E9F78;
 
 			internal static MapiType ExtractMapiType(MapiAttribute attribute)
 			{
