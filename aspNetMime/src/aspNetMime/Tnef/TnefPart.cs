@@ -166,8 +166,8 @@ namespace aspNetMime.Tnef {
 					// At least four bytes are needed for the leading row count.
 					if(this.Data.Length < 4)
 						break;
-					using(BinaryReader r = new BinaryReader(new MemoryStream(this.Data))) {
-						int rowCount = r.ReadInt32();
+					using(BinaryReader reader = new BinaryReader(new MemoryStream(this.Data))) {
+						int rowCount = reader.ReadInt32();
 						if(rowCount>0) {
 							ArrayList properties;
 							// A new Parse replaces the rows and properties of an earlier one.
@@ -175,8 +175,8 @@ namespace aspNetMime.Tnef {
 							this._RecipientRows = new ArrayList();
 							// The loop also stops at end of stream, so a row count larger than the
 							// rows present cannot read past the data.
-							for(int r2=0; r2<rowCount && r.BaseStream.Position<r.BaseStream.Length; r2++) {
-								properties = MapiProperty.ParseProperties(r, this);
+							for(int row=0; row<rowCount && reader.BaseStream.Position<reader.BaseStream.Length; row++) {
+								properties = MapiProperty.ParseProperties(reader, this);
 								if(properties!=null && properties.Count>0) {
 									// Every property is kept twice: flattened into MapiProperties
 									// and grouped per row in RecipientRows.
@@ -185,7 +185,7 @@ namespace aspNetMime.Tnef {
 								}
 							}
 						}
-						r.Close();
+						reader.Close();
 					}
 					break;
 				
@@ -289,10 +289,10 @@ namespace aspNetMime.Tnef {
 								builder.AppendFormat("{0}   Count: {1} recipient rows found!\r\n", pre, this._RecipientRows.Count);
 								for(int i = 0; i < this._RecipientRows.Count; i++) {
 									builder.AppendFormat("{0}   Begining row {1}...\r\n", pre, i);
-									ArrayList obj = this._RecipientRows[i] as ArrayList;
-									if(obj != null) {
-										builder.AppendFormat("{0}   Summary of row {1}...\r\n", pre, obj.Count);
-										this.Summary(builder, obj, pre);
+									ArrayList row = this._RecipientRows[i] as ArrayList;
+									if(row != null) {
+										builder.AppendFormat("{0}   Summary of row {1}...\r\n", pre, row.Count);
+										this.Summary(builder, row, pre);
 									}
 								}
 								break;
