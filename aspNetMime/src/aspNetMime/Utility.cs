@@ -279,19 +279,19 @@ namespace aspNetMime
 			return result;
 		}
 
-		private static byte[] FromBase64CharArray(char[] b) 
+		private static byte[] FromBase64CharArray(char[] chars) 
 		{
 			// clean the array first...
-			char[] temp = new char[b.Length];
+			char[] temp = new char[chars.Length];
 
 			int x = 0;
             int i;
-			for (i = 0; i < b.Length; i++) 
+			for (i = 0; i < chars.Length; i++) 
 			{
-				char z = b[i];
-				if ( Utility.IsBase64Char(z) ) 
+				char ch = chars[i];
+				if ( Utility.IsBase64Char(ch) ) 
 				{
-					temp[x++] = z;
+					temp[x++] = ch;
 				}
 			}
 
@@ -329,7 +329,7 @@ namespace aspNetMime
 		}
 
 		// clean a base64 string
-		internal static void WriteBase64Blocks( string base64String, System.IO.Stream s ) 
+		internal static void WriteBase64Blocks( string base64String, System.IO.Stream stream ) 
 		{
 			// this is a really ugly way to do this, but it will work....
 			int theMod = ( base64String.Length % 4 );
@@ -351,7 +351,7 @@ namespace aspNetMime
 				try
 				{
 					Byte[] b = Convert.FromBase64String( block );
-					s.Write( b, 0, b.Length );
+					stream.Write( b, 0, b.Length );
 				}
 				catch ( Exception )
 				{
