@@ -648,11 +648,11 @@ namespace aspNetMime {
 				int columnCount = row.Table.Columns.Count;
 				// Column 0 is written first with no leading delimiter, then each further column is
 				// preceded by one, so n columns give n-1 delimiters.
-				sb.Append( ForwardObject( row[0] ) );
+				sb.Append( FormatValue( row[0] ) );
 				for ( int i=1; i < columnCount; i++ ) 
 				{
 					sb.Append( valueDelimiter );
-					sb.Append( ForwardObject( row[i] ) );
+					sb.Append( FormatValue( row[i] ) );
 				}
 				sb.Append( valueRowDelimiter );
 				sw.Write( sb.ToString() );
@@ -684,11 +684,11 @@ namespace aspNetMime {
 			string[] columnNames = GetColumnNames();
 			// Uses columnNames[0] without a length check; if the table is missing the array is
 			// empty and this throws.
-			sb.Append( ForwardObject( columnNames[0] ) );
+			sb.Append( FormatValue( columnNames[0] ) );
 			for ( int i=1; i < columnNames.Length; i++ ) 
 			{
 				sb.Append( valueDelimiter);
-				sb.Append( ForwardObject( columnNames[i] ) );
+				sb.Append( FormatValue( columnNames[i] ) );
 			}
 			sb.Append( valueRowDelimiter );
 			return sb.ToString();
@@ -700,7 +700,7 @@ namespace aspNetMime {
 		/// </summary>
 		/// <param name="o">Reference to object that should be represented in value qualified form</param>
 		/// <returns>Delimited string representation of the object</returns>
-		private string ForwardObject( object o ) 
+		private string FormatValue( object o ) 
 		{
 			// A null row value gives two qualifiers; database nulls are DBNull, not null, and go
 			// through the branches below.
@@ -788,11 +788,11 @@ namespace aspNetMime {
 			// Place data in correct rows
 			foreach ( DataRow row in dataTable.Rows ) 
 			{
-				returnBuilder.Append( ForwardObject( row[0] ) );
+				returnBuilder.Append( FormatValue( row[0] ) );
 				for ( int i = 1; i < columnCount; i++ ) 
 				{
 					returnBuilder.Append( valueDelimiter );
-					returnBuilder.Append( ForwardObject( row[i] ) );
+					returnBuilder.Append( FormatValue( row[i] ) );
 				}
 				returnBuilder.Append( valueRowDelimiter );
 			}
