@@ -791,34 +791,32 @@ namespace aspNetMime{
         /// <param name="overwriteFile">If true, will overwrite file if it exists</param>
         /// <param name="filename">Filename to save the contents as.</param>
 		public bool Save(string directoryPath, bool overwriteFile, string filename, string suggestedName){
-            string directoryName = directoryPath;
-            DirectoryInfo di;
 			// A separator is appended so that FullName ends with one and the file name can be
 			// joined by plain concatenation below.
-			di = new DirectoryInfo(directoryName + Path.DirectorySeparatorChar);
-            if (!Directory.Exists(((FileSystemInfo)di).FullName)) {
-				throw new MimeException("Unable to locate directory '" + ((FileSystemInfo)di).FullName + "'");
+			DirectoryInfo di = new DirectoryInfo(directoryPath + Path.DirectorySeparatorChar);
+            if (!Directory.Exists(di.FullName)) {
+				throw new MimeException("Unable to locate directory '" + di.FullName + "'");
             }
 
             // Name order: an explicit filename, then AttachmentName, then Filename, then Name,
             // then a generated name from ResolveFileName.
-            String fn = null;
+            String chosenName = null;
             if (filename != null && filename.Trim().Length > 0) {
-                fn = filename;
+                chosenName = filename;
             } else {
 				string attachName = this.AttachmentName();
                 if (attachName != null && attachName.Length > 0) {
-                    fn = attachName;
+                    chosenName = attachName;
                 } else if (this.Filename != null && this.Filename.Length > 0) {
-                    fn = this.Filename;
+                    chosenName = this.Filename;
                 } else if (this.Name != null && this.Name.Length > 0) {
-                    fn = this.Name;
+                    chosenName = this.Name;
                 } else {
-                    fn = this.ResolveFileName(suggestedName, this.ContentTypeString);
+                    chosenName = this.ResolveFileName(suggestedName, this.ContentTypeString);
                 }
             }
 
-            string fullPath = ((FileSystemInfo)di).FullName + fn;
+            string fullPath = di.FullName + chosenName;
 			// When overwriting is not allowed and the file exists, the method returns false
 			// without writing anything.
 			if (!overwriteFile && File.Exists(fullPath))
@@ -836,9 +834,9 @@ namespace aspNetMime{
                 } catch (ArgumentException ae)
                 {
                     String newFilename = this.ResolveFileName(suggestedName, this.ContentTypeString);
-                    if (fn != newFilename)
+                    if (chosenName != newFilename)
                     {
-                        fullPath = ((FileSystemInfo)di).FullName + newFilename;
+                        fullPath = di.FullName + newFilename;
                         fs = File.Create(fullPath);
                     }
 					else
@@ -848,9 +846,9 @@ namespace aspNetMime{
                 } catch (NotSupportedException nse)
 				{
                     String newFilename = this.ResolveFileName(suggestedName, this.ContentTypeString);
-					if (fn != newFilename)
+					if (chosenName != newFilename)
 					{
-                        fullPath = ((FileSystemInfo)di).FullName + newFilename;
+                        fullPath = di.FullName + newFilename;
                         fs = File.Create(fullPath);
 					} else {
 						throw nse;
