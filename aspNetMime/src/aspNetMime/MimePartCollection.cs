@@ -208,8 +208,7 @@ namespace aspNetMime
 			// for the result.
 			memStream.Position = 0;
 			byte[] data = memStream.ToArray();
-			string rtn = encoding.GetString(data);
-			return rtn;
+			return encoding.GetString(data);
 		}
 
 		/// <summary>
@@ -253,7 +252,7 @@ namespace aspNetMime
 			{
 				// Each part starts with a dash dash prefix and ends with a CRLF; the closing
 				// marker adds a trailing dash dash.
-				byte[] postfix = encoding.GetBytes(aspNetMimeInternal.StringDecoder.Decode("ᒖᒖ") + boundary + aspNetMimeInternal.StringDecoder.Decode("ᑶᑳ"));
+				byte[] partBoundary = encoding.GetBytes(aspNetMimeInternal.StringDecoder.Decode("ᒖᒖ") + boundary + aspNetMimeInternal.StringDecoder.Decode("ᑶᑳ"));
 				byte[] endBoundary = encoding.GetBytes(aspNetMimeInternal.StringDecoder.Decode("ᒖᒖ") + boundary + aspNetMimeInternal.StringDecoder.Decode("ᒖᒖᑶᑳ"));
 				// A CRLF is written after every part, so the next boundary starts on its own line.
 				byte[] crlf = new byte[]{13,10};
@@ -261,7 +260,7 @@ namespace aspNetMime
 				for (int i=0; i<this.InnerList.Count; i++)
 				{
 					//write boundary
-					stream.Write(postfix,0, postfix.Length);
+					stream.Write(partBoundary,0, partBoundary.Length);
 
 					//write part value
 					MimePart part = (MimePart)this.InnerList[i];
@@ -289,8 +288,7 @@ namespace aspNetMime
 		{
 			// A new Guid with its separators removed, giving a 32 character hex string that is
 			// unlikely to appear in part content.
-			string rtn = System.Guid.NewGuid().ToString().Replace(aspNetMimeInternal.StringDecoder.Decode("ᒖ"),string.Empty);
-			return rtn;
+			return System.Guid.NewGuid().ToString().Replace(aspNetMimeInternal.StringDecoder.Decode("ᒖ"),string.Empty);
 		}
 	}
 }

@@ -129,15 +129,15 @@ namespace aspNetMimeInternal
             if (this.Value != null)
             {
                 // Flush(save) content to disk
-                FileStream outPut = System.IO.File.Create(fullFilename);
+                FileStream output = System.IO.File.Create(fullFilename);
                 try
                 {
-                    outPut.Write(this.Value, 0, this.Value.Length);
-                    outPut.Flush();
+                    output.Write(this.Value, 0, this.Value.Length);
+                    output.Flush();
                 }
                 finally
                 {
-                    outPut.Close();
+                    output.Close();
                 }
             }
         }
