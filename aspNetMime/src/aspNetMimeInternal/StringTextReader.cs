@@ -175,12 +175,12 @@ namespace aspNetMimeInternal
 			}
 		}
 
-		public byte[] ToBoundary(byte[] borderData, out int index)
+		public byte[] ToBoundary(byte[] boundaryData, out int index)
 		{
 			throw new NotImplementedException(StringDecoder.Decode("ᒽᓘᒫᓘᓞᓗᓍᓊᓛᓢᒑᒉᓋᓢᓝᓎᓄᓆᒉᒒᒉᓌᓊᓗᓗᓘᓝᒉᓋᓎᒉᓌᓊᓕᓕᓎᓍᒉᓘᓗᒉᓊᒉᒽᓡᓝᒻᓎᓊᓍᓎᓛᒗ"));
 		}
 
-		public void ToBoundary(byte[] borderData, out int index, System.IO.FileStream fileStream)
+		public void ToBoundary(byte[] boundaryData, out int index, System.IO.FileStream fileStream)
 		{
 			throw new NotImplementedException(StringDecoder.Decode("ᒽᓘᒫᓘᓞᓗᓍᓊᓛᓢᒑᒉᓋᓢᓝᓎᓄᓆᒕᒉᓘᓞᓝᒉᓒᓗᓝᒕᒉᒯᓒᓕᓎᒼᓝᓛᓎᓊᓖᒉᒒᒉᓌᓊᓗᓗᓘᓝᒉᓋᓎᒉᓌᓊᓕᓕᓎᓍᒉᓘᓗᒉᓊᒉᒽᓡᓝᒻᓎᓊᓍᓎᓛᒗ"));
 		}

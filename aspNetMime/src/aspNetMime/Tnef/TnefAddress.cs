@@ -70,7 +70,7 @@ namespace aspNetMime.Tnef
 			if(byteCount > 0)
 			{
 				//Read DisplayName
-				byte[] bytes = reader.ReadBytes((int)byteCount);
+				byte[] bytes = reader.ReadBytes(byteCount);
 				// Decoded with the machine's default code page, then trailing nulls removed.
 				this._displayName = System.Text.Encoding.Default.GetString(bytes);
 				_displayName = TnefUtility.PartFinder.RemoveNulls(_displayName);
@@ -80,7 +80,7 @@ namespace aspNetMime.Tnef
 				if(byteCount > 0)
 				{
 					//Read Value
-					bytes = reader.ReadBytes((int)byteCount);			
+					bytes = reader.ReadBytes(byteCount);			
 					_value = System.Text.Encoding.Default.GetString(bytes);
 					_value = TnefUtility.PartFinder.RemoveNulls(_value);
 
@@ -91,7 +91,7 @@ namespace aspNetMime.Tnef
 						_type = _value.Substring(0, index);
 						// A value ending in the colon keeps the whole string, e.g. "SMTP:" stays
 						// "SMTP:" with Type "SMTP".
-						if((index) < _value.Length - 1)
+						if(index < _value.Length - 1)
 							_value = _value.Substring(index + 1);
 					}
 				}
