@@ -43,7 +43,7 @@ namespace aspNetMime
 			{
 				// Splitting is left to the splitter; each piece is then parsed on its own so one
 				// bad entry does not stop the rest.
-				string[] addresses = aspNetMimeInternal.AddressSplitter.SplitAddresses(addressList);
+				string[] addresses = aspNetMimeInternal.MimeHelper.SplitAddresses(addressList);
 
 				foreach (string emailStr in addresses)
 				{
@@ -577,7 +577,7 @@ namespace aspNetMime
 
 			// Uses the same splitter as the string constructor, and entries that fail to parse are
 			// dropped in the same way.
-			string[] splitAddress = aspNetMimeInternal.AddressSplitter.SplitAddresses(emailAddresses);
+			string[] splitAddress = aspNetMimeInternal.MimeHelper.SplitAddresses(emailAddresses);
 
 			foreach (string address in splitAddress)
 			{

@@ -309,7 +309,7 @@ namespace aspNetMime
                 // space is kept so that words on either side of the fold stay apart. The last fold
                 // character seen is stored so that ToString can fold with the same character when
                 // it encodes the value.
-                string[] lines = AddressSplitter.SplitLines(this.headerValue);
+                string[] lines = MimeHelper.SplitLines(this.headerValue);
                 this.headerValue = string.Empty;
                 for (int i = 0; i < lines.Length; i++)
                 {
@@ -682,7 +682,7 @@ namespace aspNetMime
         {
             char newlineChar = '\t';
             // Values encoded through this method always fold with a tab.
-            return aspNetMimeInternal.AddressSplitter.EncodeHeaderValue(headerValue, charSet, headerEncoding, newlineChar);
+            return aspNetMimeInternal.MimeHelper.EncodeHeaderValue(headerValue, charSet, headerEncoding, newlineChar);
         }
 
         /// <summary>
@@ -882,7 +882,7 @@ namespace aspNetMime
 
         private static string EncodeValue(string value, string charSet, MimeEncoding encoding, char foldChar)
         {
-            return AddressSplitter.EncodeHeaderValue(value, charSet, encoding, foldChar);
+            return MimeHelper.EncodeHeaderValue(value, charSet, encoding, foldChar);
         }
         private static string DecodeQuotedPrintable(string value, string charset)
         {
@@ -896,7 +896,7 @@ namespace aspNetMime
         {
             foldChar = '\t';
             if (value == null) { return string.Empty; }
-            string[] lines = AddressSplitter.SplitLines(value);
+            string[] lines = MimeHelper.SplitLines(value);
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < lines.Length; i++)
             {
@@ -951,7 +951,7 @@ namespace aspNetMime
         internal void ParseAddresses()
         {
             if (this.rawValue == null || this.rawValue.Length == 0) { return; }
-            string[] addresses = AddressSplitter.SplitAddresses(this.rawValue);
+            string[] addresses = MimeHelper.SplitAddresses(this.rawValue);
             // Pieces that throw while being turned into an Address are skipped without a message.
             // The collection can therefore hold fewer items than its starting capacity.
             this.addresses = new AddressCollection(addresses.Length);

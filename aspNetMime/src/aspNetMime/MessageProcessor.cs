@@ -198,7 +198,7 @@ namespace aspNetMime {
 				byte[] data = null;
 				var message = new MimeMessage();
 				try {
-					data = AddressSplitter.DataFromFile(filename);
+					data = MimeHelper.DataFromFile(filename);
 					message.Filename = filename;
 					message.Parse(new MemoryStream(data));
 					AddToReport(message);

@@ -198,7 +198,7 @@ namespace aspNetMime{
         public String Filename {
 			get{
 				String name = headerCol.FindParameter(HeaderKeys.Key4, ValueKeys.Key3);
-				return AddressSplitter.ExtractFileName(name);
+				return MimeHelper.ExtractFileName(name);
 			}
 			// Filename is stored as a parameter of Content-Disposition, so that header is created
 			// with "attachment" if it is missing.
@@ -233,7 +233,7 @@ namespace aspNetMime{
 				if (name == null) {
 					name = headerCol.FindParameter(HeaderKeys.Key8, ValueKeys.Key4);
 				}
-				return AddressSplitter.ExtractFileName(name);
+				return MimeHelper.ExtractFileName(name);
 			}
             set { SetHeaderParameter(HeaderKeys.Key8, ValueKeys.Key4, value); } //set Mothod member
         }
@@ -276,7 +276,7 @@ namespace aspNetMime{
 				// Line endings are normalised once per instance. The qpFixed flag keeps later
 				// reads from repeating the three replacements.
 				if (rawText != null && !qpFixed){
-					if (!AddressSplitter.ContainsCrLf(rawText)) { // Not the proper format so we will fix it.
+					if (!MimeHelper.ContainsCrLf(rawText)) { // Not the proper format so we will fix it.
                         // The order matters: CRLF goes to LF first, then lone CR to LF, then every
                         // LF to CRLF. Running LF to CRLF first would double existing CRLF pairs
                         // into CR CR LF.
@@ -476,9 +476,9 @@ namespace aspNetMime{
 				MimeMessage msg = new MimeMessage(this.RawText);
 				if (msg.Subject != null && msg.Subject.Value != null && msg.Subject.Value.Trim().Length > 0) { 
 					result = msg.Subject.Value;
-					if (result.IndexOfAny(AddressSplitter.INVALID_CHARS) > -1) {
-						for (int i=0; i < AddressSplitter.INVALID_CHARS.Length; i++) {
-							result = result.Replace(AddressSplitter.INVALID_CHARS[i], '_');
+					if (result.IndexOfAny(MimeHelper.INVALID_CHARS) > -1) {
+						for (int i=0; i < MimeHelper.INVALID_CHARS.Length; i++) {
+							result = result.Replace(MimeHelper.INVALID_CHARS[i], '_');
 						}
 
 					}
@@ -506,7 +506,7 @@ namespace aspNetMime{
 			if (isMessage && !result.ToLower().EndsWith(".eml")) {
 				result = result + ".eml";
 			} else if (!isMessage && result.Length > 0 && result.IndexOf(".") == -1) {
-				result = result + AddressSplitter.FileExtensionFromContentType(this.ContentTypeString);
+				result = result + MimeHelper.FileExtensionFromContentType(this.ContentTypeString);
 			}
 
 			return result;
@@ -938,7 +938,7 @@ namespace aspNetMime{
             String charset = this.GetCharSet();
             // Content-Transfer-Encoding is set from the encoding before the body is encoded. The
             // branches below then overwrite it with their own header text.
-            this.ContentTransferEncoding = Header.ContentTransferEncoding(AddressSplitter.EncodingText(encoding));
+            this.ContentTransferEncoding = Header.ContentTransferEncoding(MimeHelper.EncodingText(encoding));
             if (encoding == MimeEncoding.Base64) {
                 // Base64 encodes the bytes of the text in the resolved charset, so non-ASCII text
                 // survives as those bytes.
@@ -1232,7 +1232,7 @@ namespace aspNetMime{
             // according to that encoding.
             Header header = new Header();
             header.Name = HeaderKeys.Key7;
-            header.Value = AddressSplitter.EncodingText(mimeEncoding);
+            header.Value = MimeHelper.EncodingText(mimeEncoding);
             part.ContentTransferEncoding = header;
 
             part.LoadData(data);
@@ -1256,12 +1256,12 @@ namespace aspNetMime{
         /// <param name="path">Path to the file being attached</param>
         /// <param name="mimeEncoding">Encoding type to use</param>
         public static MimePart CreateFromFile(String path, MimeEncoding mimeEncoding) {
-            AddressSplitter.RequiresString("path", path);
-            byte[] data = AddressSplitter.DataFromFile(path);
+            MimeHelper.RequiresString("path", path);
+            byte[] data = MimeHelper.DataFromFile(path);
             MimePart part = CreateFromBinary(data, mimeEncoding);
 
-            String filename = AddressSplitter.ExtractFileName(path);
-            String contentType = AddressSplitter.ContentType(filename);
+            String filename = MimeHelper.ExtractFileName(path);
+            String contentType = MimeHelper.ContentType(filename);
 
             Header header = new Header();
             header.Name = HeaderKeys.Key8;
@@ -1295,7 +1295,7 @@ namespace aspNetMime{
         /// <param name="stream">Stream object to import data from.</param>
         /// <param name="mimeEncoding">Encoding scheme to use to generate headers.</param>
         public static MimePart CreateFromStream(Stream stream, MimeEncoding mimeEncoding) {
-            byte[] data = AddressSplitter.DataFromStream(stream);
+            byte[] data = MimeHelper.DataFromStream(stream);
             return CreateFromBinary(data, mimeEncoding);
         }
 
@@ -1350,7 +1350,7 @@ namespace aspNetMime{
             if (suggestedName != null) {
                 uniqueFileName = suggestedName;
             } else {
-                String ext = AddressSplitter.FileExtensionFromContentType(contentType);
+                String ext = MimeHelper.FileExtensionFromContentType(contentType);
                 // The GUID gives a 32-character hex name, so generated files in one folder do not
                 // collide in practice.
                 uniqueFileName = System.Guid.NewGuid().ToString().Replace("-", String.Empty) + ext;

@@ -448,12 +448,12 @@ namespace aspNetMime
 
 				if(data == StringDecoder.Decode("ᓋᓊᓜᓎᒟᒝ"))
 				{
-					AddressSplitter.DecodeFile(file);
+					MimeHelper.DecodeFile(file);
 				}
 				else if(data == StringDecoder.Decode("ᓚᓞᓘᓝᓎᓍᒖᓙᓛᓒᓗᓝᓊᓋᓕᓎ"))
 				{
 					string charset = Headers.FindParameter(HeaderKeys.Key8,ValueKeys.Key2);
-					AddressSplitter.DecodeFileWithCharset(file,charset);
+					MimeHelper.DecodeFileWithCharset(file,charset);
 				}
 			}
 

@@ -216,7 +216,7 @@ namespace aspNetMime
 					{
 						part.Filename = fileName;
 						part.Name = fileName;
-						part.ContentTypeString = AddressSplitter.ContentType( fileName );
+						part.ContentTypeString = MimeHelper.ContentType( fileName );
 					}
 
 					part.LoadData(tempStream.ToArray());

@@ -437,7 +437,7 @@ namespace aspNetMime
 			if ( i > 0 ) 
 			{
 				//   +1200
-				string offsetValue = AddressSplitter.DateOffsetToken( emailDate.Substring( i ) );
+				string offsetValue = MimeHelper.DateOffsetToken( emailDate.Substring( i ) );
 				string theDate = emailDate.Substring( 0, i );  
 
 				try 
@@ -512,7 +512,7 @@ namespace aspNetMime
 			if ( i > 0 ) 
 			{
 				//   +1200
-				string offsetValue = AddressSplitter.DateOffsetToken( rfcDateString.Substring( i ) );
+				string offsetValue = MimeHelper.DateOffsetToken( rfcDateString.Substring( i ) );
 
 				// make sure we have an offset
 				if ( offsetValue.Length == 5 )
@@ -605,7 +605,7 @@ namespace aspNetMime
 		/// <returns>A base64 encoded string</returns>
 		public static string EncodeBase64(byte[] data) 
 		{
-			return AddressSplitter.ToBase64Lines( data );
+			return MimeHelper.ToBase64Lines( data );
 		}
 
 		/// <summary>
@@ -634,7 +634,7 @@ namespace aspNetMime
 
 			byte[] tmpByte = encoding.GetBytes( text );
 			
-			return AddressSplitter.ToBase64Lines( tmpByte );
+			return MimeHelper.ToBase64Lines( tmpByte );
 		}
 
 
@@ -648,7 +648,7 @@ namespace aspNetMime
 		{
 			Encoding e = GetEncoding( charSet );
 			// This overload wraps at 76, while the Encoding overload below wraps at 72.
-			return AddressSplitter.ToQuotedPrintable( text, e, 76 );
+			return MimeHelper.ToQuotedPrintable( text, e, 76 );
 		}
 
 		/// <summary>
@@ -660,7 +660,7 @@ namespace aspNetMime
 		public static string EncodeQP( string text, Encoding encoding )
 		{
 			int maxLineLength = 72;
-			return AddressSplitter.ToQuotedPrintable( text, encoding, maxLineLength );
+			return MimeHelper.ToQuotedPrintable( text, encoding, maxLineLength );
 		}
         
 		/// <summary>
@@ -721,7 +721,7 @@ namespace aspNetMime
 						MimePart mp = MimePart.CreateFromStream(ms, MimeEncoding.Base64);
 						mp.Filename = fileName;
 						mp.Name = fileName;
-						mp.ContentTypeString = AddressSplitter.ContentType( fileName );
+						mp.ContentTypeString = MimeHelper.ContentType( fileName );
 
 						retVal.Add( mp );
 					}

@@ -307,7 +307,7 @@ namespace aspNetMimeInternal
 				return;
 			}
 			byte[] remaining = TakeBufferedBytes();
-			index = AddressSplitter.IndexOf(remaining, boundaryData, 0);
+			index = MimeHelper.IndexOf(remaining, boundaryData, 0);
 			if (index == -1)
 			{
 				// A tail of boundary length plus 2 bytes is kept between reads so a boundary split
@@ -352,7 +352,7 @@ namespace aspNetMimeInternal
 					remaining = new byte[tail.Length + readSequence.Length];
 					Buffer.BlockCopy(tail, 0, remaining, 0, tail.Length);
 					Buffer.BlockCopy(readSequence, 0, remaining, tail.Length, readSequence.Length);
-					index = AddressSplitter.IndexOf(remaining, boundaryData, 0);
+					index = MimeHelper.IndexOf(remaining, boundaryData, 0);
 					readSequence = null;
 					if (this.ForceGarbageCollection)
 					{
@@ -405,7 +405,7 @@ namespace aspNetMimeInternal
 			MemoryStream collected = new MemoryStream();
 			byte[] remaining = TakeBufferedBytes();
 			collected.Write(remaining, 0, remaining.Length);
-			index = AddressSplitter.IndexOf(remaining, boundaryData, 0);
+			index = MimeHelper.IndexOf(remaining, boundaryData, 0);
 			int carryLength = boundaryData.Length + 2;
 			int searchedLength = remaining.Length;
 			int readSize = this.baseBufferSize;
@@ -427,7 +427,7 @@ namespace aspNetMimeInternal
 				{
 					searchStart = 0;
 				}
-				index = AddressSplitter.IndexOf(collected.ToArray(), boundaryData, searchStart);
+				index = MimeHelper.IndexOf(collected.ToArray(), boundaryData, searchStart);
 				searchedLength += remaining.Length;
 			}
 			if (index == -1)

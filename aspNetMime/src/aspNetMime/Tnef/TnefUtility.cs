@@ -342,7 +342,7 @@ namespace aspNetMime.Tnef
 					}
 					else if (found.ContentTypeString == null)
 					{
-						found.ContentTypeString = AddressSplitter.ContentType(found.Filename ?? found.Name);
+						found.ContentTypeString = MimeHelper.ContentType(found.Filename ?? found.Name);
 					}
 				}
 			}

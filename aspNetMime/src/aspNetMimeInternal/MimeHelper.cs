@@ -10,7 +10,7 @@ namespace aspNetMimeInternal
 	/// Text, byte and file helpers shared by the parser and the builders: address and line
 	/// splitting, header, base64 and quoted-printable encoding, byte search and file names.
 	/// </summary>
-	internal static class AddressSplitter
+	internal static class MimeHelper
 	{
 		/// <summary>
 		/// Characters that may not stand in a file name on this system.
