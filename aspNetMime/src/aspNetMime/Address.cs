@@ -275,63 +275,63 @@ namespace aspNetMime
 				throw new MimeException("Cannot parse address with a null raw address");
 			}
 
-			string eM = string.Empty;
-			string nM = string.Empty;
+			string address = string.Empty;
+			string name = string.Empty;
 			// LastIndexOf picks the final angle brackets, so a display name that itself contains
 			// '<' or '>' still leaves the mailbox as the last bracketed part.
 			int indexOfBracketOpen = this.m_rawaddress.LastIndexOf("<");
 			int indexOfBracketClose = this.m_rawaddress.LastIndexOf(">");
 			// Built from the per-instance Pattern, not the static compiled regex, so changing
 			// Pattern before Parse changes the match; a null Pattern makes this constructor throw.
-			Regex regx = new Regex(this.m_pattern, RegexOptions.IgnoreCase);
+			Regex pattern = new Regex(this.m_pattern, RegexOptions.IgnoreCase);
 
 			// check if there are the brackets; if so, the part before them is the name
 			if (indexOfBracketOpen > 0)
 			{
-				nM = this.m_rawaddress.Substring(0, indexOfBracketOpen).Trim();
-				if (nM.StartsWith("\""))
+				name = this.m_rawaddress.Substring(0, indexOfBracketOpen).Trim();
+				if (name.StartsWith("\""))
 				{
-					nM = nM.Remove(0, 1);
+					name = name.Remove(0, 1);
 				}
-				if (nM.EndsWith("\""))
+				if (name.EndsWith("\""))
 				{
-					nM = nM.Remove(nM.Length - 1, 1);
+					name = name.Remove(name.Length - 1, 1);
 				}
 
 				// deal with any charset encoded e-name
-				if (Header.IsEncodedHeader(nM))
+				if (Header.IsEncodedHeader(name))
 				{
-					nM = Header.DeocodeHeaderValue(nM, out this.m_nameEncoding, out this.m_charset);
+					name = Header.DeocodeHeaderValue(name, out this.m_nameEncoding, out this.m_charset);
 				}
 			}
 
 			// address
 			if (indexOfBracketOpen > -1 && indexOfBracketClose > -1 && indexOfBracketClose > indexOfBracketOpen && (indexOfBracketClose - indexOfBracketOpen) > 2)
 			{
-				eM = this.m_rawaddress.Substring(indexOfBracketOpen + 1, indexOfBracketClose - indexOfBracketOpen - 1);
+				address = this.m_rawaddress.Substring(indexOfBracketOpen + 1, indexOfBracketClose - indexOfBracketOpen - 1);
 			}
 
 			// if no bracket notation, then match the raw address against the pattern
-			if (eM.Length == 0 && nM.Length == 0)
+			if (address.Length == 0 && name.Length == 0)
 			{
-				Match match = regx.Match(this.m_rawaddress);
+				Match match = pattern.Match(this.m_rawaddress);
 				// Group 0 is the whole match; on no match both name and address stay empty and are
 				// stored as such.
 				if (match != null && match.Groups.Count > 0 && match.Groups[0] != null && match.Groups[0].Length > 0)
 				{
-					eM = match.Groups[0].Value;
+					address = match.Groups[0].Value;
 					// get the left if it needs it
-					if (nM.Length == 0)
+					if (name.Length == 0)
 					{
 						// wipe out the address and then the quotes and brackets
-						nM = this.m_rawaddress.Replace(eM, string.Empty).Replace("\"", string.Empty).Replace("&lt;", string.Empty).Trim();
+						name = this.m_rawaddress.Replace(address, string.Empty).Replace("\"", string.Empty).Replace("&lt;", string.Empty).Trim();
 					}
 				}
 			}
 
 			// assign to properties
-			this.m_emailaddress = eM;
-			this.m_name = nM;
+			this.m_emailaddress = address;
+			this.m_name = name;
 		}
 
 		/// <summary>
