@@ -1008,8 +1008,8 @@ namespace aspNetMime
             if (value == null || value.Length == 0) return result;
             StringCollection pieces = new StringCollection();
             StringBuilder buffer = new StringBuilder();
-            // inQuotes is true while inside double quotes. The quote characters themselves are not
-            // copied.
+            // inQuotes is true while inside double quotes. The quote characters themselves are
+            // not copied.
             bool inQuotes = false;
             for (int i = 0; i < value.Length; i++)
             {
